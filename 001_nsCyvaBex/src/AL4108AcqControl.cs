@@ -386,56 +386,56 @@ namespace nsCyvaBex
                     _AP.TriggerPol = 0;
                     break;
                 case 7: // Channel A+
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHA;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 1;
                     break;
                 case 8: // Channel A-
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHA;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 0;
                     break;
                 case 9: // Channel B+
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHB;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 1;
                     break;
                 case 10: // Channel B-
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHB;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 0;
                     break;
                 case 11: // Channel C+
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHC;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 1;
                     break;
                 case 12: // Channel C-
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHC;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 0;
                     break;
                 case 13: // Channel D+
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHD;
                     _AP.ThresholdTrigger.EdgePol = true;
                     _AP.TriggerPol = 1;
                     break;
                 case 14: // Channel D-
-                    _AP.TriggerMode = AcqParams.eTriggerMode.ChnTrigger;
+                    _AP.TriggerMode = AcqParams.eTriggerMode.Threshold;
                     _AP.ThresholdTrigger.Source =
                         AcqParams_AL4108.eThresholdTriggerSource.CHD;
                     _AP.ThresholdTrigger.EdgePol = true;
@@ -444,12 +444,12 @@ namespace nsCyvaBex
                 case 15: // Encoder AB
                     _AP.TrigMode = "Encoder";
                     _AP.TriggerPol = 1;
-                    _AP.EncTrigger.Mode = EncTrigger.eEncoderMode.AB;
+                    _AP.EncTrigger.Mode = EncTrigger.eEncoderMode.Quadrature;
                     break;
                 case 16: // Encoder CW
                     _AP.TrigMode = "Encoder";
                     _AP.TriggerPol = 1;
-                    _AP.EncTrigger.Mode = EncTrigger.eEncoderMode.CW;
+                    _AP.EncTrigger.Mode = EncTrigger.eEncoderMode.CWCCW;
                     break;
                 case 17: // Encoder Custom
                     _AP.TrigMode = "Advanced";
@@ -457,7 +457,7 @@ namespace nsCyvaBex
                     // with AB encoder mode.
                     _AP.AdvancedTriggerValue = 15115;
                     _AP.TriggerPol = 1;
-                    _AP.EncTrigger.Mode = EncTrigger.eEncoderMode.AB;
+                    _AP.EncTrigger.Mode = EncTrigger.eEncoderMode.Quadrature;
                     break;
             }
         }
@@ -683,7 +683,7 @@ namespace nsCyvaBex
                     // Every channel, enabled or not, gets the same holdoff, the earliest start
                     // time. Later starts are handled only by the padding in ffLengths.
                     cp.TGC.Holdoff = new Time((double)minStart);
-                    cp.TGC.Mode = TGC.eTGCMode.CA;
+                    cp.TGC.Mode = TGC.eTGCMode.Absolute;
                     cp.TGC.ApplyFilter = tgcParams[i].Filter;
 
                     if (tgcParams[i].Enable == true)

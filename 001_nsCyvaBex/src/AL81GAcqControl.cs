@@ -646,12 +646,12 @@ namespace nsCyvaBex
                 case 9:
                     _AP.TrigMode = "Encoder";
                     _AP.TriggerPol = 1;
-                    _AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.NormalEncoder;
+                    _AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.Quadrature;
                     break;
                 case 10:
                     _AP.TrigMode = "Encoder";
                     _AP.TriggerPol = 1;
-                    _AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.CWEncoder;
+                    _AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.CWCCW;
                     break;
                 case 11:
                     _AP.TrigMode = "Advanced";
@@ -659,7 +659,7 @@ namespace nsCyvaBex
                     // encoder mode.
                     _AP.AdvancedTriggerValue = 0xfb0b;
                     _AP.TriggerPol = 1;
-                    _AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.NormalEncoder;
+                    _AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.Quadrature;
                     break;
             }
         }

@@ -1103,12 +1103,12 @@ namespace nsCyvaBex
 				case 9://Encoder AB					
 					_AP.TrigMode = "Encoder";
 					_AP.TriggerPol = 1;
-					_AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.Pulse_Dir;
+					_AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.StepDirection;
 				break;
 				case 10://Encoder CW
 					_AP.TrigMode = "Encoder";
 					_AP.TriggerPol = 1;
-					_AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.CWPulse_CCWDir;
+					_AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.CWCCW;
 				break;
 				case 11://Enc Custom
 					_AP.TrigMode = "Advanced";
@@ -1116,7 +1116,7 @@ namespace nsCyvaBex
 					// register value and Pulse_Dir encoder mode.
 					_AP.AdvancedTriggerValue = 0x3B0B;
 					_AP.TriggerPol = 1;
-					_AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.Pulse_Dir;
+					_AP.EncTrigger.Mode = nsNorriRix.nsAPI.EncTrigger.eEncoderMode.StepDirection;
 				break;
 				case 12://Manual
 					_AP.TrigMode = "Manual";
@@ -1358,9 +1358,9 @@ namespace nsCyvaBex
 		private void chkHWAvg_CheckedChanged(object sender, System.EventArgs e)
 		{
 			if(chkHWAvg.Checked)
-				_AP.AveragingMode = AcqParams.eAveragingMode.hardware;
+				_AP.AveragingMode = AcqParams.eAveragingMode.Hardware;
 			else
-				_AP.AveragingMode = AcqParams.eAveragingMode.software;
+				_AP.AveragingMode = AcqParams.eAveragingMode.Software;
 		}
 
 		private void chkDTEnable_CheckedChanged(object sender, System.EventArgs e)

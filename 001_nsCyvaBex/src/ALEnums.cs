@@ -4,8 +4,8 @@ namespace nsCyvaBex
 {
     public enum ALGateMouseMode { Resize, Threshold, Move, ThresholdMove, StandardXLocation, StandardYLocation }
     public enum ALScopeMouseMode { None, Zoom, Pan, Gates, RegionZoomX }
-    public enum ALWaveformDisplayMode { Normal, FitPoints, FullWaveform, Rectified, Ghosted }
-    public enum ALAnnotationMode { All, Selected, None }
+    public enum ALWaveformDisplayMode { Normal, FitPoints, FullWaveform, Rectified, Ghosted, StandardWaveform = Normal, ArbitraryZoom = Normal }
+    public enum ALAnnotationMode { All, Selected, None, Always = All }
     /// <summary>
     /// Data gates cannot be created on their own; the gate dialog picks the mode.
     /// </summary>

@@ -915,7 +915,7 @@ namespace nsCyvaBex
          {
             if (_waveform != null)
             {
-               _scopeDisplayStartTimeInSeconds = _waveform.ConvertSampleToTime(value, false);
+               _scopeDisplayStartTimeInSeconds = _waveform.ConvertSampleToTime(value, true);
             }
          }
       }

@@ -420,7 +420,7 @@ namespace nsCyvaBex
 						st = new Time((double)g.AbsoluteStartInSeconds * 1e06);
 						en = new Time((double)g.LengthInSeconds * 1e06);
 					}
-					p.AddGate("ABS",st, en, 0, "ABS");
+					p.AddGate("ABS",st, en, 0, "ABS", eEdgeMode.Rising, 0, false);
 				}
 				else
 				{
@@ -457,19 +457,19 @@ namespace nsCyvaBex
 						{
 							eEdgeMode ee;
 							if(gn1.PeakMode == ALPeakMode.RisingEdgeCrossing)
-								ee = eEdgeMode.RisingEdge;
+								ee = eEdgeMode.Rising;
 							else
-								ee = eEdgeMode.FallingEdge;
-							p.AddGate(gn,st, en, th, FollowedGateName,ee, gn1.Channel);
+								ee = eEdgeMode.Falling;
+							p.AddGate(gn,st, en, th, FollowedGateName,ee, gn1.Channel, false);
 						}
 						else
-							p.AddGate(gn,st,en,th, FollowedGateName,eEdgeMode.RisingEdge, gn1.Channel, gn1.AbsoluteThreshold);
+							p.AddGate(gn,st,en,th, FollowedGateName,eEdgeMode.Rising, gn1.Channel, gn1.AbsoluteThreshold);
 					}
 				}
 			}
 			if(freeRunSoftwareTrigger)
 			{
-				p.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.Software_CloseComms;
+				p.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.SoftwareSMCOutDisable;
 			}
 			return p;		
 		}

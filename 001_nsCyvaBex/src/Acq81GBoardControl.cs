@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using nsNorriRix.nsAPI;
-using nsNorriRix.nsDSP;
 using nsNorriRix.nsHardware;
 using System.Threading;
 using System.Collections.Generic;
@@ -51,7 +50,7 @@ namespace nsCyvaBex
 		public ALGateScopeControl gateControl;
 
 		private AL1G board;
-		private AcqParams_AL1G ap;
+		private nsNorriRix.nsAPI.AcqParams_AL1G ap;
 		private bool CollectFreeRunning = false;
 		private bool Collecting = false;
 		private bool collectStatus = true;
@@ -161,7 +160,7 @@ namespace nsCyvaBex
 				catch { return false; }
 			}
 		}
-		public AcqParams_AL1G AcqParams
+		public nsNorriRix.nsAPI.AcqParams_AL1G AcqParams
 		{
 			get { return ap; }
 		}
@@ -336,7 +335,7 @@ namespace nsCyvaBex
 		private void NewBoardSetup()
 		{
 			acqControl.Init(board);
-			ap = (AcqParams_AL1G)acqControl.AcqParams;
+			ap = (nsNorriRix.nsAPI.AcqParams_AL1G)acqControl.AcqParams;
 			MyName = board.BoardType + " SN:" + board.SerialNumber;
 			GateControl.BoardInfo = MyName;
 			StatusThread = new Thread(new ThreadStart(CollectStatus));
@@ -345,9 +344,9 @@ namespace nsCyvaBex
 			StatusThread.IsBackground = true;
 			StatusThread.Start();
 		}
-		private AcqParams_AL1G BuildParams()
+		private nsNorriRix.nsAPI.AcqParams_AL1G BuildParams()
 		{
-			AcqParams_AL1G buildap = (AcqParams_AL1G)((AcqParams_AL1G)acqControl.AcqParams).Clone();
+			nsNorriRix.nsAPI.AcqParams_AL1G buildap = (nsNorriRix.nsAPI.AcqParams_AL1G)((nsNorriRix.nsAPI.AcqParams_AL1G)acqControl.AcqParams).Clone();
 			// Every gate threshold and the free-run window are scaled by channel 0's input range
 			// only, whatever channel the gate is on.
 			Voltage chvoltrange = buildap.ChanParams[0].InputRange;			//Just use channel 0 voltage range for time and voltage calculations, if they
@@ -376,7 +375,7 @@ namespace nsCyvaBex
 					}
 
 					buildap.AddGate("ABS", absStart, absLength, 0.0, "ABS",
-						eEdgeMode.RisingEdge, 0, false);
+						eEdgeMode.Rising, 0, false);
 				}
 				else
 				{
@@ -413,11 +412,11 @@ namespace nsCyvaBex
 							eEdgeMode edgemode;
 							if(node.PeakMode == ALPeakMode.RisingEdgeCrossing)
 							{
-								edgemode = eEdgeMode.RisingEdge;
+								edgemode = eEdgeMode.Rising;
 							}
 							else
 							{
-								edgemode = eEdgeMode.FallingEdge;
+								edgemode = eEdgeMode.Falling;
 							}
 							buildap.AddGate(name, nodetim, nodelen, ThresholdLevel, follower,
 								edgemode, 0, false);
@@ -427,7 +426,7 @@ namespace nsCyvaBex
 							// Leaf gates always use a rising edge and carry their own
 							// absolute-threshold setting.
 							buildap.AddGate(name, nodetim, nodelen, ThresholdLevel, follower,
-								eEdgeMode.RisingEdge, 0, node.AbsoluteThreshold);
+								eEdgeMode.Rising, 0, node.AbsoluteThreshold);
 						}
 					}
 				}
@@ -437,7 +436,7 @@ namespace nsCyvaBex
 			// kept.
 			if(freeRunSoftwareTrigger)
 			{
-				buildap.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.EncoderAndSoftwareTrigger;
+				buildap.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.Software;
 			}
 
 			return buildap;
@@ -497,7 +496,7 @@ namespace nsCyvaBex
 					try
 					{
 						Collecting = true;
-						AcqParams_AL1G buildap = BuildParams();
+						nsNorriRix.nsAPI.AcqParams_AL1G buildap = BuildParams();
 						lock(board)
 						{
 							AcqResult[] result = board.CollectAcquisition(buildap, 1);

@@ -657,11 +657,11 @@ namespace nsCyvaBex
             // Software trigger is only switched on here. When the flag is false, the trigger mode
             // from acqControl is kept.
             if (this.freeRunSoftwareTrigger)
-                this.ap.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.SW1;
+                this.ap.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.Software;
             if (this.cbPrimaryDeci.Checked)
-                this.ap.DecimationMode = nsNorriRix.nsAPI.AcqParams_AL8xGT.eDecimationMode.Decimate_Modulus_2;
+                this.ap.DecimationMode = nsNorriRix.nsAPI.AcqParams_AL8xGT.eDecimationMode.Primary;
             else
-                this.ap.DecimationMode = nsNorriRix.nsAPI.AcqParams_AL8xGT.eDecimationMode.Decimate_Min_Max;
+                this.ap.DecimationMode = nsNorriRix.nsAPI.AcqParams_AL8xGT.eDecimationMode.Secondary;
             return this.ap;
         }//END METHOD - BuildParams()
 

@@ -153,15 +153,12 @@ namespace nsCyvaBex{
 						break;
 					#endregion
 					#region Create 8xGTAs.
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC8:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC10:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC12:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC14:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_14U:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC8_Pro:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC10_Pro:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC12_Pro:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_ADC14_Pro:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT05:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS05:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT05A:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT052A:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS05A:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS052A:
 						// These boards are always opened with high speed transfer off, whatever
 						// the setting says.
 						nsNorriRix.nsAPI.AL8xGT iAL8xGT = new nsNorriRix.nsAPI.AL8xGT(j,1,false);
@@ -171,10 +168,16 @@ namespace nsCyvaBex{
 						break;
 					#endregion
 					#region Creating AL8xGT.
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_1GHz8:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_1GHz10:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_1GHz10_2:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT_2GHz12:
+					case nsNorriRix.nsAPI.eBoardType.AL83G:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT1:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT2:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT3:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT15:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS1:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS2:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS3:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS15:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT10A:
 
 						nsNorriRix.nsAPI.AL8xGT iAL8xGT2 = new nsNorriRix.nsAPI.AL8xGT(j,1,HighSpdTransfer);
 						boards[i] = new AL8xGTBoard(iAL8xGT2);

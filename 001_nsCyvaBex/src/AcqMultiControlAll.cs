@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using System.Drawing;
 using System.Windows.Forms;
 
-using nsNorriRix.nsSharedMemory;
 using nsNorriRix.nsHardware;
 
 namespace nsCyvaBex {
@@ -578,11 +577,11 @@ namespace nsCyvaBex {
                 if (boardControls[i].BoardEnabled) {
                     // Each collect rebuilds the controller's params for this board from the board
                     // control, and the gates below are added to that object.
-                    acqController.AcqParams[i] = (AcqParams)acqControls[i].AcqParams.Clone();
+                    acqController.AcqParams[i] = (nsNorriRix.nsAPI.AcqParams)acqControls[i].AcqParams.Clone();
 
                     // Special work for the nAcqParams_ALShell type
-                    if (acqController.AcqParams[i] is AcqParams_ALShell) {
-                        ((AcqParams_ALShell)acqController.AcqParams[i]).wfParams = new WFParams_ALShell(
+                    if (acqController.AcqParams[i] is nsNorriRix.nsAPI.AcqParams_ALShell) {
+                        ((nsNorriRix.nsAPI.AcqParams_ALShell)acqController.AcqParams[i]).wfParams = new WFParams_ALShell(
                             ((AcqShellBoardControl)boardControls[i]).WaveformSettings);
                     }
 
@@ -604,7 +603,7 @@ namespace nsCyvaBex {
                                     abs_length = new Time(0.01);
                             }
 
-                            acqController.AcqParams[i].AddGate("ABS", abs_start, abs_length, 0, "ABS", eEdgeMode.RisingEdgeCrossing, 0, false);
+                            acqController.AcqParams[i].AddGate("ABS", abs_start, abs_length, 0, "ABS", eEdgeMode.Rising, 0, false);
                         } else {
                             ALGateTreeNode n = GateControls[i].GateTree.GetGateTreeNode(Name);
                             // Names with no tree node are skipped and add no gate.
@@ -625,13 +624,13 @@ namespace nsCyvaBex {
                                 if (n.NumberOfChildren > 0) {
                                     eEdgeMode em;
                                     if (n.PeakMode == ALPeakMode.RisingEdgeCrossing)
-                                        em = eEdgeMode.RisingEdgeCrossing;
+                                        em = eEdgeMode.Rising;
                                     else
-                                        em = eEdgeMode.InflectionPoint;
+                                        em = eEdgeMode.Falling;
                                     acqController.AcqParams[i].AddGate(Name, start, length, threshold, follgate, em, 0, false);
                                 } else {
                                     acqController.AcqParams[i].AddGate(Name, start, length,
-                                        threshold, follgate, eEdgeMode.RisingEdgeCrossing, 0, false);
+                                        threshold, follgate, eEdgeMode.Rising, 0, false);
                                 }
                             }
                         }

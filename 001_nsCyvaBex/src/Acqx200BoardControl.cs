@@ -99,7 +99,7 @@ namespace nsCyvaBex
 			ALDriver driver = new ALDriver();
             switch (driver.boards[BoardNumber].BoardType)
             {
-                case eBoardType.AL8210:
+                case eBoardType.AL8200:
                     board = new AL8200(BoardNumber);
                     break;
                 case eBoardType.AL212:
@@ -277,7 +277,7 @@ namespace nsCyvaBex
                     {
                         decimal fsValue = (decimal)rin.ap.ChanParams[i].InputRange.V;
                         this.gateControl.scope.SetVoltageRange(i, rin.Waveforms.Length, fsValue);
-                        if (rin.Waveforms[i].DataType == nsNorriRix.nsHardware.Waveform.eDataType.TYPE_INT16)
+                        if (rin.Waveforms[i].DataType == nsNorriRix.nsHardware.Waveform.eDataType.Signed16Bit)
                         {
                             short[] data16 = new short[rin.Waveforms[i].NumDataPoints];
                             for (int j = 0; j < data16.Length; j++)
@@ -445,7 +445,7 @@ namespace nsCyvaBex
             // unchanged.
             if (freeRunSoftwareTrigger)
             {
-                ap.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.SOFTWARE_ONLY;
+                ap.TriggerMode = nsNorriRix.nsAPI.AcqParams.eTriggerMode.Software;
             }
 			return ap;
 		}
@@ -502,7 +502,7 @@ namespace nsCyvaBex
             {
                 decimal fsValue = (decimal)rin.ap.ChanParams[i].InputRange.V;
                 this.gateControl.scope.SetVoltageRange(i, rin.Waveforms.Length, fsValue);
-                if (rin.Waveforms[i].DataType == nsNorriRix.nsHardware.Waveform.eDataType.TYPE_INT16)
+                if (rin.Waveforms[i].DataType == nsNorriRix.nsHardware.Waveform.eDataType.Signed16Bit)
                 {
                     short[] data16 = new short[rin.Waveforms[i].NumDataPoints];
                     for (int j = 0; j < data16.Length; j++)

@@ -4,7 +4,6 @@ using System.Threading;
 using nsNorriRix;
 using nsNorriRix.nsAPI;
 using nsNorriRix.nsHardware;
-using nsALgo.nsPLD;
 
 // DataCollectionBase: abstract class that allows you to pass event handlers for data collection.
 namespace nsCyvaBex
@@ -17,7 +16,7 @@ namespace nsCyvaBex
     {
         protected int         BoardNumber;
         protected IBoard      board;
-        protected AcqParams   ap;
+        protected nsNorriRix.nsAPI.AcqParams   ap;
         protected int         TotalToCollect;
         protected int         NumToCollect;
         public    bool        SlowDMA;
@@ -95,7 +94,7 @@ namespace nsCyvaBex
         /// t is the total number of acquisitions to collect and n is the batch size. STF lets
         /// collection stop waiting for triggers after the first batch.
         /// </summary>
-        public DataCollectionBase(int BoardNumber, IBoard brd, AcqParams a, int t, int n, bool SlowDMA, bool STF, bool HardwareReturnType)
+        public DataCollectionBase(int BoardNumber, IBoard brd, nsNorriRix.nsAPI.AcqParams a, int t, int n, bool SlowDMA, bool STF, bool HardwareReturnType)
         {
             this.BoardNumber = BoardNumber;
             this.board = brd;
@@ -199,7 +198,7 @@ namespace nsCyvaBex
                             SkipSlowDMA = true;
                     }
                 }
-                catch (exDMATimeout)
+                catch (nsNorriRix.nsAPI.exDMATimeout)
                 {
                     // Any failure ends the loop. The message reaches only DisplayErrorEvent
                     // subscribers, if there are any.

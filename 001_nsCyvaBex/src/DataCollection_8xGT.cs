@@ -8,7 +8,7 @@ namespace nsCyvaBex
 {
 	public class DataCollection_8xGT : DataCollectionBase
 	{
-		AL8xGT board_8xGT ;
+		nsNorriRix.nsAPI.AL8xGT board_8xGT ;
 		public bool ErrorHappened;
 		public string ErrorString = "";
 
@@ -19,7 +19,7 @@ namespace nsCyvaBex
 					// The control board object (not the interface)
 					IBoard brd,  
 				// The acquisition parameters, as passed from the GUI
-					AcqParams a,  int t, int n, bool SlowDMA, bool STF,
+					nsNorriRix.nsAPI.AcqParams a,  int t, int n, bool SlowDMA, bool STF,
 			bool HardwareReturnType
 			) : 
 			base(
@@ -33,7 +33,7 @@ namespace nsCyvaBex
 			HardwareReturnType
 					)
 		{
-			board_8xGT = (AL8xGT) ((AL8xGTBoard) brd).Board;
+			board_8xGT = (nsNorriRix.nsAPI.AL8xGT) ((AL8xGTBoard) brd).Board;
 		}
 
 
@@ -67,7 +67,7 @@ namespace nsCyvaBex
 			{
 				while ((totalCollected < TotalToCollect) && OKtoContinue)
 				{
-					board_8xGT.board.hardware.FPGA.LED2 = LedColors.GREEN;
+					board_8xGT.board.hardware.FPGA.LED2 = LedColors.Green;
 					board_8xGT.SetProfileRegister(eProfileRegister.DDSAmp);
 					numAvailable = TotalToCollect - totalCollected;
 					// The last batch is cut down so that totalCollected ends exactly at
@@ -165,7 +165,7 @@ namespace nsCyvaBex
 				}
 
 			}
-			catch (exDMATimeout tex)
+			catch (nsNorriRix.nsAPI.exDMATimeout tex)
 			{
 				OKtoContinue = false ;
 				FireDisplayErrorEvent("No Triggers found.");

@@ -3,11 +3,10 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using nsZalteRo;
 
 namespace nsCyvaBex
 {
-	public class TGC4108ProfileForm : System.Windows.Forms.Form, nsZalteRo.IXMLConfig
+	public class TGC4108ProfileForm : System.Windows.Forms.Form, IXMLConfig
 	{
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.Label label2;

@@ -317,6 +317,18 @@ namespace nsNorriRix {
 		}
 
 		/// <summary>
+		/// Units a LinearDimension can be given in
+		/// </summary>
+		public enum eDimensionUnits {
+			um,
+			mm,
+			cm,
+			meter,
+			inch,
+			mil
+		}
+
+		/// <summary>
 		/// Linear Dimension structure
 		/// </summary>
 		public struct LinearDimension {

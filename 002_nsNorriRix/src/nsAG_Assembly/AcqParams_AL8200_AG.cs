@@ -2,7 +2,6 @@ using System;
 
 using nsNorriRix;
 using nsNorriRix.nsAPI;
-using nsNorriRix.nsUtility;
 using nsAG_Assembly_LORBERIO;
 
 using System.Xml.Serialization;

@@ -4,7 +4,6 @@ using nsNorriRix.nsAPI;
 using nsNorriRix.nsHardware;
 using nsNorriRix.nsHardware.nsAL212;
 using nsNorriRix.nsHardware.nsAL8200;
-using nsNorriRix.nsUtility;
 
 using nsAG_Assembly;
 
@@ -13,7 +12,7 @@ namespace nsAG_Assembly_LORBERIO
 	/// <summary>
 	/// AL8200 board with analogue gates added.
 	/// </summary>
-	public class AL8200_AG : AL8200
+	public class AL8200_AG : nsNorriRix.nsHardware.nsAL8200.AL8200
 	{       
         const int STARTOFFSET = 23;
         const int STARTFSFOFFSET = 33;

@@ -351,7 +351,7 @@ namespace nsNorriRix.nsAPI {
             f.Channel = (byte) follow.Channel;
             f.AbsValue = follow.RectifyPeakData;
             f.Enable = true;
-            f.PosThresCross = follow.Mode == eGateMode.PosThres;
+            f.PosThresCross = follow.Mode == eEdgeMode.Rising;
             f.GateName = followers[i].ID;
             f.ParentName = parent;
           }

@@ -1,6 +1,5 @@
 using System;
 using nsNorriRix.nsHardware;
-using nsNorriRix.nsHardware.nsAL412;
 using nsNorriRix.nsHardware.nsAL212;
 using nsNorriRix.nsHardware.SupportHW;
 

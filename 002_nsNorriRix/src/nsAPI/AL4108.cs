@@ -950,7 +950,7 @@ namespace nsNorriRix.nsAPI
                         hwF.Channel = (byte)TrueFollower.Channel;
                         hwF.AbsValue = TrueFollower.RectifyPeakData;
                         hwF.Enable = true;
-                        hwF.PosThresCross = (TrueFollower.Mode == TransTypeOptions.ToPositiveViolation) ? true : false;                       
+                        hwF.PosThresCross = (TrueFollower.Mode == eEdgeMode.Rising) ? true : false;                       
                     }
                     catch
                     {

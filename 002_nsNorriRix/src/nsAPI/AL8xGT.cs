@@ -1130,7 +1130,7 @@ namespace nsNorriRix.nsAPI
 						F.Channel = (byte)gn.Channel;
 						F.AbsValue = gn.RectifyPeakData;
 						F.Enable = true;
-						F.PosThresCross = (gn.Mode == GateNode.eMode.Positive) ? true : false;
+						F.PosThresCross = (gn.Mode == eEdgeMode.Rising) ? true : false;
 						F.GateName = gn.ID;
 						
 					} catch {

@@ -341,7 +341,7 @@ namespace nsNorriRix.nsAPI
                 nsHardware.Result[] ra = board.CollectData(m_APHW, nra * NumTriggers);
 
                 nsHardware.Result[] r1 = null;
-                r1 = MiscFunctions.AverageResult(ra, m_AP.AlignedAveraging, nra);
+                r1 = MiscFunctions.AverageResult(ra, m_AP.AlignedAveraging, m_AP.DisableAveraging ? 1 : nra);
 
                 Collecting = false;
 
@@ -349,8 +349,7 @@ namespace nsNorriRix.nsAPI
                 if (m_AP.DisableAveraging)
                 {
                     // With averaging disabled, every raw result is reported, NumTriggers * nra in
-                    // total. This relies on AverageResult returning that many entries in that
-                    // case.
+                    // total. AverageResult was given a group of 1 then, so it returns them all.
                     numResults = NumTriggers*nra;
                 }
 
@@ -665,12 +664,12 @@ namespace nsNorriRix.nsAPI
                     if (ipf.PosThresCross)
                     {
                         g.TRE = (int)(rHW.Followers[i].TOF + start);
-                        g.REF = (int)rHW.Followers[i].Found;
+                        g.REF = rHW.Followers[i].Found;
                     }
                     else
                     {
                         g.TFE = (int)(rHW.Followers[i].TOF + start);
-                        g.FEF = (int)rHW.Followers[i].Found;
+                        g.FEF = rHW.Followers[i].Found;
                     }
                     ar.GateResults[j] = g;
                     j++;

@@ -21,7 +21,7 @@ namespace nsNorriRix.nsAPI
       if( avgNum<2 ) return rHW;
       
       Result r0 = rHW[0];
-      AcqParams p0 = (AcqParams)r0.ap;
+      nsHardware.AcqParams p0 = (nsHardware.AcqParams)r0.ap;
 
       int outputSize = rHW.Length / avgNum;
  
@@ -314,9 +314,10 @@ namespace nsNorriRix.nsAPI
         r.Waveforms[i].FullWaveform = rHW.Waveforms[i].FullWaveform;
         if(r.GateResults==null) r.GateResults=new GateResultElement[prs.Length];
 
-        // Gate times are relative to the gate start. Adding the acquisition start in samples makes
-        // them relative to the trigger. For example, 2 us at 100 MHz adds 200.
-        int AcqOffset = (int)(m_AP.AcqStart.us * m_AP.SampleRate.MHz);
+        // Gate times are relative to the waveform start, where the peak detector placed the
+        // gates (PDWFParam WFStart). Adding the waveform start in samples makes them relative to
+        // the trigger. For example, 2 us at 100 MHz adds 200.
+        int AcqOffset = m_AP.WaveformStart_Samples;
         for( int j=0; j<prs.Length; j++,idx++)
         {
           GateResultElement gr = new GateResultElement( "ABS" );
@@ -333,7 +334,7 @@ namespace nsNorriRix.nsAPI
             {
               gr.Follower=true;
               gr.Start= prs[j].Start;
-              if(t.Mode==GateMode.Ascending)
+              if(t.Mode==eEdgeMode.Rising)
               {
                 gr.TRE = prs[j].Start + prs[j].TRE + AcqOffset;
                 gr.REF = prs[j].PosEdgeFound;

@@ -241,7 +241,7 @@ namespace nsNorriRix.nsAPI
 			if(gn.Children.Length > 0)
 			{
 				res.IsAFollower = true;
-				if(gn.Mode == eMode.PosCrossing)
+				if(gn.Mode == eEdgeMode.Rising)
 				{
 					// Only the crossing matching the gate mode is kept for a follower gate.
 					res.NegEdgeFound = false; // cannot have a follow relation with neg crossing
@@ -396,7 +396,7 @@ namespace nsNorriRix.nsAPI
 			if(gn.Children.Length > 0)
 			{
 				res.IsAFollower = true;
-				if(gn.Mode == eMode.PosCrossing)
+				if(gn.Mode == eEdgeMode.Rising)
 				{
 					res.NegEdgeFound = false;
 					res.FollowerTime = new Time(res.PosEdgeTime.us + refTime);

@@ -100,8 +100,8 @@ namespace nsNorriRix.nsAPI
 		public short Increment;
 		public int LowerLimitPosition;
 		public int UpperLimitPosition;
-		public byte DirectionControl;
-		public byte DirectionPol;
+		public eDirectionControl DirectionControl;
+		public eDirectionPol DirectionPol;
 		public	eEncoderMode	Mode;
 		public byte Select;
 		public bool DigitalIO_Dir0;

@@ -78,7 +78,7 @@ namespace nsNorriRix.nsHardware
 						if(y < -127.5)
 							y = -127.5;
 					
-						data[i] = (byte)y;
+						data[i] = (byte)(sbyte)y;
 					}
 					break;
 
@@ -145,7 +145,7 @@ namespace nsNorriRix.nsHardware
 						if(y < -127.5)
 							y = -127.5;
 
-						data[i] = (byte)y;
+						data[i] = (byte)(sbyte)y;
 					}
 					break;
 
@@ -183,7 +183,7 @@ namespace nsNorriRix.nsHardware
 						if(y < -127.5)
 							y = -127.5;
 
-						data[i] = (byte)y;
+						data[i] = (byte)(sbyte)y;
 					}
 					break;
 

@@ -42,7 +42,7 @@ namespace nsNorriRix.nsHardware
         {
             this.SampleRateDivisor = 0;
 
-            this.TriggerMode = AcqParams.eTriggerMode.Software;
+            this.TriggerMode = eTriggerMode.Software;
             this.TriggerPol = 1;
             this.AcqStart = 0;
             this.AcqLength = 4;

@@ -23,15 +23,15 @@ namespace nsNorriRix.nsHardware
 
         #region Properties
         /// <summary>
-        /// nsNorriRix.nsHardware.nsAL8xGT_RTG.RTG_ProcessingSetup which defines the 
+        /// nsNorriRix.nsHardware.RTG_ProcessingSetup which defines the 
         /// set of peak detectors and support which the instance of 
         /// nsNorriRix.nsHardware.AcqParams_AL8xGT_RTG requests from the hardware.
         /// 
-        /// This property wraps the base member Processing and only returns an instance of nsNorriRix.nsHardware.nsAL8xGT_RTG.RTG_ProcessingSetup.
+        /// This property wraps the base member Processing and only returns an instance of nsNorriRix.nsHardware.RTG_ProcessingSetup.
         /// 
-        /// nsNorriRix.nsHardware.nsAL8xGT_RTG.RTG_ProcessingSetup is nsNorriRix.nsHardware.ProcessingSetup with the addition of member RTG_PeakDetectors which allows access to nsNorriRix.nsHardware.nsAL8xGT_RTG.RTG_PeakDetectorSetup objects.
+        /// nsNorriRix.nsHardware.RTG_ProcessingSetup is nsNorriRix.nsHardware.ProcessingSetup with the addition of member RTG_PeakDetectors which allows access to nsNorriRix.nsHardware.RTG_PeakDetectorSetup objects.
         /// </summary>
-        public nsNorriRix.nsHardware.nsAL8xGT_RTG.RTG_ProcessingSetup RTG_Processing
+        public nsNorriRix.nsHardware.RTG_ProcessingSetup RTG_Processing
         {
             get { return _RTG_Processing; }
             set { _RTG_Processing = value; }

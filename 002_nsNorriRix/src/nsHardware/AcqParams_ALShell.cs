@@ -117,7 +117,7 @@ namespace nsNorriRix.nsHardware
 			this.numChannels = 2;
 			this.Interleave = false;
 			this.InputChannel =  eInputChannel.A;
-			this._EncTrigger = new global::nsNorriRix.nsHardware.SupportHW.EncTrigger();
+			this._EncTrigger = new global::nsNorriRix.nsHardware.EncTrigger();
 			this.isPriDeci = 0;
 			this.isSRD = 0;
 			this.triggerWidth = eTriggerWidth.Normal;
@@ -132,7 +132,7 @@ namespace nsNorriRix.nsHardware
 				this.ChanParams[i] = new ChanParams_ALShell();
 			}
 			// pc must not be null. Its counts size the processing setup.
-			this.Processing = new global::nsNorriRix.nsHardware.SupportHW.ProcessingSetup(pc.NumFollowers,pc.NumPeakDetectors,pc.NumGatesPerPeakDetector);
+			this.Processing = new global::nsNorriRix.nsHardware.ProcessingSetup(pc.NumFollowers,pc.NumPeakDetectors,pc.NumGatesPerPeakDetector);
 			// Default test signal is a 200 kHz sine at 1000 mV, 10 cycles, noise 3. At 100 MHz
 			// that is 500 samples per cycle.
 			this.wfGenerator = new ALShell_WFGenerator(eWFGeneratorType.Sine,(decimal)200.0,(decimal)1000.0,10,3);

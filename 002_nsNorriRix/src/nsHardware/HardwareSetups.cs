@@ -309,4 +309,44 @@ namespace nsNorriRix.nsHardware
         }
 
     }
+
+    /// <summary>
+    /// A linear gate: a gate whose threshold counter steps by increment, optionally gated by the
+    /// encoder.
+    /// </summary>
+    [Serializable]
+    public class LG_GateSetup : GateSetup
+    {
+        public uint increment;
+        public bool encoderLogic;
+    }
+
+    [Serializable]
+    public class LG_PeakDetectorSetup : PeakDetectorSetup
+    {
+        public LG_GateSetup LinearGate;
+
+        public LG_PeakDetectorSetup()
+        {
+            LinearGate = new LG_GateSetup();
+        }
+    }
+
+    /// <summary>
+    /// A processing setup with one linear-gate peak detector per special-purpose peak detector of
+    /// the board.
+    /// </summary>
+    [Serializable]
+    public class LG_ProcessingSetup : ProcessingSetup
+    {
+        public LG_PeakDetectorSetup[] LG_PeakDetector;
+
+        public LG_ProcessingSetup(int NumFollowers, int NumPeakDetectors, int NumGates, int NumSPPeakDetectors)
+            : base(NumFollowers, NumPeakDetectors, NumGates)
+        {
+            LG_PeakDetector = new LG_PeakDetectorSetup[NumSPPeakDetectors];
+            for (int l = 0; l < LG_PeakDetector.Length; ++l)
+                LG_PeakDetector[l] = new LG_PeakDetectorSetup();
+        }
+    }
 }

@@ -68,19 +68,19 @@ namespace nsNorriRix.nsHardware.SupportHW
       {
         //Makes sure that the sequential writing is being used
         i2c.Data        = addr;
-        if (i2c.send_cmd(II2C.Cmd_Write | II2C.Cmd_Start) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.START) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");
 
         //Tells which DAC is about to be written
         byte below      = (byte) (1 << i);
         i2c.Data        = below;
-        if (i2c.send_cmd(II2C.Cmd_Write) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
 
         //Gets out of the POD mode by setting the power down bits to zero
         i2c.Data        = 0x20;
-        if (i2c.send_cmd(II2C.Cmd_Write) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
 
         i2c.Data        = 0x00;
-        if (i2c.send_cmd(II2C.Cmd_Write | II2C.Cmd_Stop) != true) throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.STOP) != true) throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
 
         // The output value is unknown after power-up, so ReadPhantom throws until SetDAC is
         // called.
@@ -99,17 +99,17 @@ namespace nsNorriRix.nsHardware.SupportHW
       for(int i = 0; i < 4; i++)
       {
         i2c.Data        = addr;       //Addresses the device (just in case)
-        if (i2c.send_cmd(II2C.Cmd_Write | II2C.Cmd_Start) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.START) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");
 
         byte below      = (byte) (1 << i);   //Determines which DAC to write to.
         i2c.Data        = below;
-        if (i2c.send_cmd(II2C.Cmd_Write) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
 
         i2c.Data        = 0xF0;       //Sets the device to the POD state
-        if (i2c.send_cmd(II2C.Cmd_Write) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
 
         i2c.Data        = 0x00;       //Unused, empty Output
-        if (i2c.send_cmd(II2C.Cmd_Write | II2C.Cmd_Stop) != true) throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
+        if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.STOP) != true) throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");
 
         State[i]        = eDACState.PoweredDown;
       }
@@ -128,20 +128,20 @@ namespace nsNorriRix.nsHardware.SupportHW
       if (Value[chan] != data)
       {
         i2c.Data        = addr;               //You must rewrite the device address in random mode
-        if (i2c.send_cmd(II2C.Cmd_Write | II2C.Cmd_Start) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");      
+        if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.START) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");      
 
         byte below      = (byte) (1 << chan);   //Must rewrite the DAC that is about to be written
         i2c.Data        = below;      
-        if (i2c.send_cmd(II2C.Cmd_Write) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");      
+        if (i2c.send_cmd(I2C_CMD.WRITE) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");      
 
         // 0x20 is combined with the top 4 bits of the 12-bit value. Example: 0xABC is sent as 0x2A
         // followed by 0xBC.
         below           = (byte) (0x20 + ((data >> 8) & 0xF));
         i2c.Data        = below;                      
-        if (i2c.send_cmd(II2C.Cmd_Write) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");      
+        if (i2c.send_cmd(I2C_CMD.WRITE) != true)       throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");      
         below           = (byte) ((data)     & 0xFF);
         i2c.Data        = below;                      
-        if (i2c.send_cmd(II2C.Cmd_Write | II2C.Cmd_Stop) != true) throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");      
+        if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.STOP) != true) throw new exAD5315("I2C Write to AD5315 address " + addr.ToString("X2") + " Failed");      
 
         Value[chan]   = data;
 

@@ -593,7 +593,7 @@ namespace nsNorriRix.nsHardware.SupportHW
         /// </summary>
         public unsafe void BurstOff()
         {
-            *(_FPGAMMaddr + 0xF9) &= (byte)~0x01;
+            *(_FPGAMMaddr + 0xF9) &= unchecked((byte)~0x01);
         }
 
         public unsafe void BurstOn()

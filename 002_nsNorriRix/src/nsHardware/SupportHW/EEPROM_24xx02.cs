@@ -45,32 +45,32 @@ namespace nsNorriRix.nsHardware.SupportHW
     {
       //Sets up the Write pointer
       i2c.Data        = WADDR;
-      if (i2c.send_cmd(II2C.Cmd_Start | II2C.Cmd_Write) != true) 
+      if (i2c.send_cmd(I2C_CMD.START | I2C_CMD.WRITE) != true) 
       {
-        i2c.send_cmd(II2C.Cmd_Stop);
+        i2c.send_cmd(I2C_CMD.STOP);
         throw new exEEPROM24xx02("EEPROM Read Failed");
       }
 
       //Sets the starting address
       i2c.Data =  0x00;
-      if (i2c.send_cmd(II2C.Cmd_Write) != true)       
+      if (i2c.send_cmd(I2C_CMD.WRITE) != true)       
       {
-        i2c.send_cmd(II2C.Cmd_Stop);
+        i2c.send_cmd(I2C_CMD.STOP);
         throw new exEEPROM24xx02("EEPROM Read Failed");
       }
 
       //Sets up the read.
       i2c.Data =  RADDR;    
-      if (i2c.send_cmd(II2C.Cmd_Start | II2C.Cmd_Write) != true) 
+      if (i2c.send_cmd(I2C_CMD.START | I2C_CMD.WRITE) != true) 
       {
-        i2c.send_cmd(II2C.Cmd_Stop);
+        i2c.send_cmd(I2C_CMD.STOP);
         throw new exEEPROM24xx02("EEPROM Read Failed");
       }
 
       //Does the bulk of reading from the EEPROM.
       for(int i = 0;i < EEPROM_SIZE-1; i++)
       {
-        i2c.send_cmd(II2C.Cmd_Read);
+        i2c.send_cmd(I2C_CMD.READ);
         Data[i]      = i2c.Data;
       }
 

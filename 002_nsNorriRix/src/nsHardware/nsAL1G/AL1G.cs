@@ -197,7 +197,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			{
 				String DString = BoardType+" Diagnostics\n";
 				DString += "------------------\n";
-				Version v = new Version();
+				nsHardware.Version v = new nsHardware.Version();
 				string VS = v.FullName();
 				string[] VSS = VS.Split(new char[] {','}, 4);
 				DString += String.Format("LORBERIO_Hardware{0}\n\n", VSS[1]);

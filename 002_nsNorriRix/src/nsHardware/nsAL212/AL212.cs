@@ -382,7 +382,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 
 				Diag += BoardType + " Hardware Diagnostics\n";
 				Diag += "------------------\n"  ;
-				nsNorriRix.Version Ver= new nsNorriRix.Version();
+				nsNorriRix.nsHardware.Version Ver= new nsNorriRix.nsHardware.Version();
 				string s= Ver.FullName();
 				string [] st= s.Split(new Char[] {','},4);
 				Diag += String.Format("LORBERIO_Hardware{0}\n\n",st[1] ) ;
@@ -1182,9 +1182,9 @@ namespace nsNorriRix.nsHardware.nsAL212
 					if(ps.PeakDetectors[iChan].Gates[iGate] == null)
 						break;
 
-					// Only the first gate of a Fixed-reference detector is shifted by the extra
+					// Only the first gate of an Absolute-reference detector is shifted by the extra
 					// start samples. The offset has 1 subtracted because the FPGA adds 1 to it.
-					if (iGate==0 && ps.PeakDetectors[iChan].Reference == eReference.Fixed)
+					if (iGate==0 && ps.PeakDetectors[iChan].Reference == eReference.Absolute)
 						hardware.FPGA.PDOFF=(uint)(ps.PeakDetectors[iChan].Gates[iGate].Offset-1+ExtraStartSamples);
 					else
 						hardware.FPGA.PDOFF=(uint)(ps.PeakDetectors[iChan].Gates[iGate].Offset-1); // rx to fpga adds 1 already, this backs it off
@@ -1864,7 +1864,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 								else
 									refFollower=ps.Followers[3].Offset;
 								break;
-							case eReference.Fixed:
+							case eReference.Absolute:
 							default:
 								refFollower=0;
 								break;

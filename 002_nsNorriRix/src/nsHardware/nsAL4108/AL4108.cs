@@ -99,7 +99,7 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
             }
         }
         public string DumpFPGARegs() {
-            return hardware.FPGA.DumpRegsFullDesg(true);
+            return hardware.FPGA.DumpRegsFull(true);
         }
         public string DumpPLXRegs() {
             return hardware.FPGA.PLXDumpRegs();

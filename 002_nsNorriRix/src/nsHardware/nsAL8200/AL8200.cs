@@ -1,8 +1,6 @@
 using System;
 using nsNorriRix.nsHardware.nsAL212;
-using nsNorriRix.nsHardware.nsAL2G;
 using nsNorriRix.nsHardware.nsAL1G;
-using nsNorriRix.nsHardware.nsAL4G;
 using nsNorriRix.nsHardware.SupportHW;
 using nsNorriRix.nsHardware.nsAL81G_LG;
 

@@ -768,10 +768,10 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             //Calulate Secondary Decimation Rate Parameters
 
             int Pri = 0;
-            if (ap.DecimationMode == eDecimationMode.SrdOnly)
+            if (ap.DecimationMode == AcqParams_AL8xGT.eDecimationMode.Mixed)
             {
                 // At most two factors of two are moved from the decimation rate into the primary
-                // decimator, and only in SrdOnly mode. With SR = 8 this gives Pri = 2 and SR = 2;
+                // decimator, and only in Mixed mode. With SR = 8 this gives Pri = 2 and SR = 2;
                 // with SR = 6 it gives Pri = 1 and SR = 3; an odd SR is left unchanged.
                 while ((SR > 1) && (SR % 2 == 0) && (Pri < 2))
                 {
@@ -2206,7 +2206,11 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                 // This is integer division, so triggers beyond a whole multiple of the averaging
                 // count yield no result.
                 numResults = numTriggers / ValidAP.NumberOfResultsToHWAverage;
-                HWAvgMgr.doHWAveraging(localDmaBuffer, localDmaBuffer, numTriggers);
+                unsafe
+                {
+                    fixed (byte* pDmaBuffer = localDmaBuffer)
+                        HWAvgMgr.doHWAveraging(pDmaBuffer, pDmaBuffer, numTriggers);
+                }
             }
 
             if (tsMainTrace.TraceVerbose)

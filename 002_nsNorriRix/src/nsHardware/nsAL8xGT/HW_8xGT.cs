@@ -26,7 +26,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
         public nsNorriRix.nsHardware.SupportHW.ADM1032 TempMonitorADC;
         public nsNorriRix.nsHardware.SupportHW.TDC_GP2 gp2;
 
-        public nsNorriRix.nsHardware.SupportHW.ALFeatureMap Features;
+        public nsNorriRix.nsHardware.ALFeatureMap Features;
         public nsNorriRix.nsHardware.SupportHW.EEPROM_24xx02 spd_Memory0;
         public nsNorriRix.nsHardware.SupportHW.EEPROM_24xx02 spd_Memory1;
         public byte MemoryVersion;
@@ -315,7 +315,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             FPGA.MEMPLLRST = 0;
             HWWait(10000);
             FPGA.MEMORYEN = 1;
-            FPGA.LED4 = nsNorriRix.nsHardware.SupportHW.LedColors.Green;
+            FPGA.LED4 = LedColors.Green;
             extClock = false;
         }
 
@@ -383,7 +383,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
             FPGA.MEMPLLRST = 0;
             HWWait(60000);
             FPGA.MEMORYEN = 1;
-            FPGA.LED4 = nsNorriRix.nsHardware.SupportHW.LedColors.Yellow;
+            FPGA.LED4 = LedColors.Yellow;
             extClock = true;
         }
 

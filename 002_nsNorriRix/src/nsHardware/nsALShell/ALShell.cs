@@ -418,9 +418,9 @@ namespace nsNorriRix.nsHardware.nsALShell
 			SRD = SampleRateDivisor;
 			priDeci = 0;
 
-			if (ap.DecimationMode == eDecimateMode.FIR)
+			if (ap.DecimationMode == AcqParams_ALShell.eDecimationMode.Mixed)
 			{
-				// In FIR mode, up to two factors of two move from the divisor into primary
+				// In Mixed mode, up to two factors of two move from the divisor into primary
 				// decimation. A real divisor of 12 gives priDeci 2 and SRD 3. A real divisor of 5
 				// stays at priDeci 0 and SRD 5. Other modes leave the whole divisor in SRD.
 				while ((SRD > 1) && (((SRD % 2) == 0) && (priDeci < 2)))
@@ -967,7 +967,7 @@ namespace nsNorriRix.nsHardware.nsALShell
                                     prevFSFOffset = Scfg.NegativeOffsetDelay;
                                     if (tempResult.Followers[1].Found)
                                         curFSFOffset = tempResult.Followers[1].TOF;
-                                    else if (Scfg.Followers[1].Reference == eReference.Trigger) // user FSF2
+                                    else if (Scfg.Followers[1].Reference == (int)eFollowerReference.PeakDetect) // user FSF2
                                     {
                                         if (tempResult.Followers[0].Found)
                                             curFSFOffset = tempResult.Followers[0].TOF + Scfg.Followers[1].Offset;
@@ -988,7 +988,7 @@ namespace nsNorriRix.nsHardware.nsALShell
                                     prevFSFOffset = Scfg.NegativeOffsetDelay;
                                     if (tempResult.Followers[3].Found)
                                         curFSFOffset = tempResult.Followers[3].TOF;
-                                    else if (Scfg.Followers[3].Reference == eReference.Trigger) // user FSF4
+                                    else if (Scfg.Followers[3].Reference == (int)eFollowerReference.PeakDetect) // user FSF4
                                     {
                                         if (tempResult.Followers[2].Found)
                                             curFSFOffset = tempResult.Followers[2].TOF + Scfg.Followers[3].Offset;
@@ -1132,8 +1132,11 @@ namespace nsNorriRix.nsHardware.nsALShell
 
             // Note that we will want to wait on the DMA Transfer done message with other wait stating stuff
             // issue this now, just before starting the DMA transfer.
-            if (ValidAP.TriggerMode == eTriggerMode.Internal || ValidAP.TriggerMode == eTriggerMode.SoftwareSMCOutDisable)
+            if (ValidAP.TriggerMode == eTriggerMode.Software || ValidAP.TriggerMode == eTriggerMode.SoftwareSMCOutDisable)
+            {
                 this.LogMessage(tsMainTrace.TraceVerbose, "", "SoftwareTrigger");
+                this.RequestTriggers(numTriggers, numTriggers);
+            }
 
 			try
             {
@@ -1344,6 +1347,7 @@ namespace nsNorriRix.nsHardware.nsALShell
         public void IssueSoftwareTrigger()
         {
             LogMessage(tsMainTrace.TraceInfo, "", "IssueSoftwareTrigger");
+            RequestTriggers(1, 1);
         }
 
         #endregion
