@@ -7,11 +7,13 @@ sh stubs/build.sh
 dotnet build nsDigitizer.sln -c Debug -nologo -v q
 cd tests/bin
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+log=$(mktemp)
 set +e
-MONO_IOMAP=all xvfb-run -a mono "$runner" nsTests.dll -nologo -parallel none | tee /tmp/nstests.log
+MONO_IOMAP=all xvfb-run -a mono "$runner" nsTests.dll -nologo -parallel none | tee "$log"
 rc=${PIPESTATUS[0]}
 set -e
-line=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" /tmp/nstests.log | tail -1)
+line=$(grep -aE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$log" | tail -1)
+if [ -z "$line" ]; then echo "0 passed, 1 failed"; exit 1; fi
 t=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$line"); e=$(sed -E 's/.*Errors: ([0-9]+).*/\1/' <<<"$line")
 f=$(sed -E 's/.*Failed: ([0-9]+).*/\1/' <<<"$line"); s=$(sed -E 's/.*Skipped: ([0-9]+).*/\1/' <<<"$line")
 echo "$((t - f - s)) passed, $((f + e)) failed"

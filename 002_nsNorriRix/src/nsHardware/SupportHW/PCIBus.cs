@@ -295,10 +295,10 @@ namespace nsNorriRix.nsHardware.SupportHW
             {
                 if (pciEEPROM[0xFF] != 0xFF)
                 {
-                    pciEEPROM[0xF2] = (byte)((value & 0xFF000000) >> 24);
-                    pciEEPROM[0xF3] = (byte)((value & 0x00FF0000) >> 16);
-                    pciEEPROM[0xF4] = (byte)((value & 0x0000FF00) >> 8);
-                    pciEEPROM[0xF5] = (byte)(value & 0x000000FF);
+                    pciEEPROM[0xF5] = (byte)((value & 0xFF000000) >> 24);
+                    pciEEPROM[0xF4] = (byte)((value & 0x00FF0000) >> 16);
+                    pciEEPROM[0xF3] = (byte)((value & 0x0000FF00) >> 8);
+                    pciEEPROM[0xF2] = (byte)(value & 0x000000FF);
                 }
                 else
                 {
