@@ -460,32 +460,6 @@ namespace nsNorriRix.nsHardware.nsAL212
 			_TGCLEN.Set((uint)Profile.Length);
 		}
 
-		/// <summary>
-		/// Configures the FPGA through the board's configuration port, which answers before the FPGA
-		/// is loaded: bit 0 of 0xFE drives nCONFIG, bit 1 of 0xFE reads CONF_DONE, and each byte
-		/// written to 0xFF is shifted into the FPGA. If CONF_DONE is not seen within 1000000 polls,
-		/// exHardware is thrown.
-		/// </summary>
-		protected void LoadFPGA(byte[] image)
-		{
-			TRegister nConfig = new TRegister(P, 0xFE, eREG_SIZE.RBW_BYTE, 0x01, 0);
-			TRegister confDone = new TRegister(P, 0xFE, eREG_SIZE.RBW_BYTE, 0x02, 1);
-			TRegister confData = new TRegByte(P, 0xFF);
-
-			nConfig.Set(0);
-			nConfig.Set(1);
-			foreach (byte b in image)
-				confData.Set(b);
-
-			int timeout = 0;
-			while (confDone.Get() == 0)
-			{
-				timeout++;
-				if (timeout > 1000000)
-					throw new exHardware("The FPGA did not finish its configuration");
-			}
-		}
-
 		protected override string ConfigTagName(ushort DeviceID)
 		{
 			if (DeviceID == 0x102C)
@@ -500,23 +474,5 @@ namespace nsNorriRix.nsHardware.nsAL212
 			return "nsNorriRix.RBF_Files.al212_400.rbf";
 		}
 
-		/// <summary>
-		/// A DAC reached through an FPGA data register and its busy flag.
-		/// </summary>
-		[Serializable]
-		private class RegDAC : IRegDAC
-		{
-			private TRegister data;
-			private TRegister busy;
-
-			public RegDAC(TRegister Data, TRegister Busy)
-			{
-				data = Data;
-				busy = Busy;
-			}
-
-			public bool Busy { get { return busy.Get() != 0; } }
-			public ushort Data { get { return (ushort)data.Get(); } set { data.Set(value); } }
-		}
 	}
 }

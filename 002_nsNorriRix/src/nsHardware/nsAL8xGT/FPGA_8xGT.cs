@@ -604,32 +604,6 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
 			}
 		}
 
-		/// <summary>
-		/// Configures the FPGA through the board's configuration port, which answers before the FPGA
-		/// is loaded: bit 0 of 0xFE drives nCONFIG, bit 1 of 0xFE reads CONF_DONE, and each byte
-		/// written to 0xFF is shifted into the FPGA. If CONF_DONE is not seen within 1000000 polls,
-		/// exHardware is thrown.
-		/// </summary>
-		protected void LoadFPGA(byte[] image)
-		{
-			TRegister nConfig = new TRegister(P, 0xFE, eREG_SIZE.RBW_BYTE, 0x01, 0);
-			TRegister confDone = new TRegister(P, 0xFE, eREG_SIZE.RBW_BYTE, 0x02, 1);
-			TRegister confData = new TRegByte(P, 0xFF);
-
-			nConfig.Set(0);
-			nConfig.Set(1);
-			foreach (byte b in image)
-				confData.Set(b);
-
-			int timeout = 0;
-			while (confDone.Get() == 0)
-			{
-				timeout++;
-				if (timeout > 1000000)
-					throw new exHardware("The FPGA did not finish its configuration");
-			}
-		}
-
 		protected override string ConfigTagName(ushort DeviceID)
 		{
 			return ConfigTagName(fpgaOption);
