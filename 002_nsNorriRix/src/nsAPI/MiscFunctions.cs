@@ -271,15 +271,18 @@ namespace nsNorriRix.nsAPI
 
         PeakDetectorBase pd;
         PDWFParam wfpa;
+        // A full download that was not averaged holds FWDExtraSamplesAtStart samples before the
+        // waveform window: its data starts at AcqStart.
+        bool fromAcqStart = rHW.Waveforms[i].FWDExtraSamplesAtStart > 0;
         if( !isSigned16bit )
         {
           pd = new PeakDetector8();
-          wfpa=new PDWFParam(m_AP.SampleRate, m_AP.ChanParams[i].InputRange, m_AP.WaveformStart, m_AP.AcqStart,8);
+          wfpa=new PDWFParam(m_AP.SampleRate, m_AP.ChanParams[i].InputRange, fromAcqStart ? m_AP.AcqStart : m_AP.WaveformStart, m_AP.AcqStart,8);
         }
         else
         {
           pd = new PeakDetector16();
-          wfpa=new PDWFParam(m_AP.SampleRate, m_AP.ChanParams[i].InputRange, m_AP.WaveformStart, m_AP.AcqStart,16);
+          wfpa=new PDWFParam(m_AP.SampleRate, m_AP.ChanParams[i].InputRange, fromAcqStart ? m_AP.AcqStart : m_AP.WaveformStart, m_AP.AcqStart,16);
         }
         PDWaveForm wf;
         if(m_AP.ApplyWaveFormFIRFilter ) 
@@ -317,7 +320,7 @@ namespace nsNorriRix.nsAPI
         // Gate times are relative to the waveform start, where the peak detector placed the
         // gates (PDWFParam WFStart). Adding the waveform start in samples makes them relative to
         // the trigger. For example, 2 us at 100 MHz adds 200.
-        int AcqOffset = m_AP.WaveformStart_Samples;
+        int AcqOffset = fromAcqStart ? m_AP.AcqStart_Samples : m_AP.WaveformStart_Samples;
         for( int j=0; j<prs.Length; j++,idx++)
         {
           GateResultElement gr = new GateResultElement( "ABS" );

@@ -1239,14 +1239,15 @@ namespace nsNorriRix.nsHardware.nsALShell
             DateTime start = DateTime.Now;
             TimeSpan delta = new TimeSpan();
             // Waits up to one second of wall-clock time for the simulator thread to raise _trigCnt
-            // to numTriggers, yielding on each pass. If it falls short, the exception is turned
-            // into exDMATimeout and counted by CollectFreeRunData.
-            while (_trigCnt < numTriggers && delta.TotalSeconds < 1.0)
+            // to the triggers already processed plus numTriggers, yielding on each pass. If it
+            // falls short, the exception is turned into exDMATimeout and counted by
+            // CollectFreeRunData.
+            while (_trigCnt < ap.ProcessedTriggers + numTriggers && delta.TotalSeconds < 1.0)
             {
                 Thread.Sleep(0);
                 delta = DateTime.Now - start;
             }
-            if (_trigCnt < numTriggers)
+            if (_trigCnt < ap.ProcessedTriggers + numTriggers)
                 throw new exDMATimeout("Timeout when simulating DMA Transfer!");
 
             int tempProcessedTriggers = ap.ProcessedTriggers + 1;
@@ -1257,7 +1258,8 @@ namespace nsNorriRix.nsHardware.nsALShell
 
             for (int i = 0; i < numTriggers; i++)
             {
-                if (ap.FullWaveFormDownloads > 0 && tempProcessedTriggers % ap.FullWaveFormDownloads == 0)
+                bool fullDownload = ap.FullWaveFormDownloads > 0 && tempProcessedTriggers % ap.FullWaveFormDownloads == 0;
+                if (fullDownload)
                 {
                     WFLEN = ap.AcqLength;
                     capInUse = ap.isDMAFullWaveformLength;
@@ -1270,8 +1272,8 @@ namespace nsNorriRix.nsHardware.nsALShell
 
                 int WaveformLeadupEnd = ap.AcqStart;
                 // Only a positive WaveformStart extends the lead-up; zero or negative values leave
-                // it at AcqStart.
-                if (ap.WaveformStart > 0)
+                // it at AcqStart. A full download starts at AcqStart, as ParseWaveformData labels it.
+                if (ap.WaveformStart > 0 && !fullDownload)
                     WaveformLeadupEnd += ap.WaveformStart;
                 ap.wfGenerator.GenerateWaveform(data, ap.ChanParams[0].InputRange, ((decimal)SampleRate / ((decimal)ap.SampleRateDivisor + 1)), WaveformLeadupEnd, capInUse, DMAoffset);
 
@@ -1327,8 +1329,10 @@ namespace nsNorriRix.nsHardware.nsALShell
 			// buffer.
 			AcqParams_ALShell ValidAP = this.StartCollection (ap);
 
-            // give the simulator hardware the requested triggers
-            this.RequestTriggers(numTriggers, numTriggers);
+            // give the simulator hardware the requested triggers; in the software trigger modes
+            // CollectFreeRunData requests them, as a board issues its software triggers there
+            if (ValidAP.TriggerMode != eTriggerMode.Software && ValidAP.TriggerMode != eTriggerMode.SoftwareSMCOutDisable)
+                this.RequestTriggers(numTriggers, numTriggers);
 
             res = this.CollectFreeRunData(ValidAP, numTriggers);
 
