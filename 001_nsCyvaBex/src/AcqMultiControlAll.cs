@@ -50,6 +50,8 @@ namespace nsCyvaBex {
 
         // Timer for scope updates
         System.Threading.Timer updateTimer_new;
+        // Cleared by StopWaveformUpdating, so a tick that is running then does not re-arm the timer.
+        bool waveformUpdating;
 
         // Trace switch for the A-Scan control
         public TraceSwitch tsMainTrace = new TraceSwitch("AcqMultiControlAll", "Main Switch");
@@ -400,7 +402,7 @@ namespace nsCyvaBex {
             }
             // The timer is re-armed as one-shot at the end of each tick, so ticks never overlap.
             // The next one starts 10 ms after this one finishes, not on a fixed period.
-            updateTimer_new.Change(10, System.Threading.Timeout.Infinite);
+            if (waveformUpdating) updateTimer_new.Change(10, System.Threading.Timeout.Infinite);
         }
 
         private void FireeventOpenResults(IFormInterface cnt) {
@@ -521,10 +523,12 @@ namespace nsCyvaBex {
         public void StartWaveformUpdating() {
             // The first tick comes after 100 ms. Later ticks follow at 10 ms, as set inside
             // UpdateTimer.
+            waveformUpdating = true;
             updateTimer_new.Change(100, System.Threading.Timeout.Infinite);
         }
 
         public void StopWaveformUpdating() {
+            waveformUpdating = false;
             updateTimer_new.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
