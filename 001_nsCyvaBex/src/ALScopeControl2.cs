@@ -2243,11 +2243,12 @@ namespace nsCyvaBex
       {
          decimal PixelsPerVolt;
          decimal OffsetPoint;
-         if (_waveform != null && _waveform.IsRectified)
+         if (_scopeMode == ALWaveformDisplayMode.Rectified || (_waveform != null && _waveform.IsRectified))
          {
-            // For a rectified waveform, the full plot height spans 0 to ScopeMaximumVoltage with
-            // zero at the bottom. Otherwise it spans min to max with zero at mid-height. A zero
-            // range throws DivideByZeroException.
+            // For a rectified waveform or display, the full plot height spans 0 to
+            // ScopeMaximumVoltage with zero at the bottom, as ConvertScopeVoltageToPixel draws it.
+            // Otherwise it spans min to max with zero at mid-height. A zero range throws
+            // DivideByZeroException.
             PixelsPerVolt = ScopeDisplayHeight / ScopeMaximumVoltage;
             OffsetPoint = ScopeDisplayHeight;
          }
@@ -2399,7 +2400,7 @@ namespace nsCyvaBex
             // set before.
             if (ScopeMode == ALWaveformDisplayMode.Rectified)
             {
-               ScopeMinimumVoltage = 0;
+               _scopeMinimumVoltage = 0;
             }
 
             // Scale sizes are measured before any geometry, because the label width and height
