@@ -480,14 +480,7 @@ namespace nsCyvaBex
 		/// </summary>
 		public ALFFTWaveform GetFFTReal()
 		{
-			Complex[] Spectrum = ComputeFFT();
-			double[] Values = new double[Spectrum.Length / 2];
-			for (int Bin = 0; Bin < Values.Length; Bin++)
-			{
-				Values[Bin] = Spectrum[Bin].Real / MyWaveformData.Length * (Bin > 0 ? 2 : 1);
-			}
-			double Maximum = GetMaximum(Values);
-			return new ALFFTWaveform(ScaleAroundZero(Values, Maximum), 0, (decimal)(2 * Maximum), MySamplingRateHz);
+			return GetFFTPart(delegate(Complex c) { return c.Real; });
 		}
 
 		/// <summary>
@@ -495,11 +488,16 @@ namespace nsCyvaBex
 		/// </summary>
 		public ALFFTWaveform GetFFTImaginary()
 		{
+			return GetFFTPart(delegate(Complex c) { return c.Imaginary; });
+		}
+
+		private ALFFTWaveform GetFFTPart(Func<Complex, double> Part)
+		{
 			Complex[] Spectrum = ComputeFFT();
 			double[] Values = new double[Spectrum.Length / 2];
 			for (int Bin = 0; Bin < Values.Length; Bin++)
 			{
-				Values[Bin] = Spectrum[Bin].Imaginary / MyWaveformData.Length * (Bin > 0 ? 2 : 1);
+				Values[Bin] = Part(Spectrum[Bin]) / MyWaveformData.Length * (Bin > 0 ? 2 : 1);
 			}
 			double Maximum = GetMaximum(Values);
 			return new ALFFTWaveform(ScaleAroundZero(Values, Maximum), 0, (decimal)(2 * Maximum), MySamplingRateHz);
