@@ -230,7 +230,7 @@ namespace nsNorriRix {
 					r.Waveforms[0].DataType = Waveform.eDataType.Signed8Bit;
 					r.Waveforms[0].WFType = (ap.ChanParams[0].VideoRec) ? Waveform.eWFType.Video : Waveform.eWFType.RF;
 
-					cdata = new byte[data.Length];   // Clear the buffer so if there are any errors the display will look like a flat line
+					Array.Clear(cdata, 0, cdata.Length);   // Clear the buffer so if there are any errors the display will look like a flat line
 
 					for (int j = 0; j < Len; j++) {
 						cdata[j] = data[j + Offset + GranOff];
