@@ -6,7 +6,8 @@ cd "$(dirname "$0")"
 sh stubs/build.sh
 dotnet build nsDigitizer.sln -c Debug -nologo -v q
 cd tests/bin
-runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+packages=$(dotnet nuget locals global-packages -l | sed -E 's/^global-packages: *//')
+runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
 set +e
 MONO_IOMAP=all xvfb-run -a mono "$runner" nsTests.dll -nologo -parallel none | tee "$log"
