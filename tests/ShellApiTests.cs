@@ -153,8 +153,17 @@ namespace nsTests
           AssertG1SeesTheFirstCrestAndTrough(s.CollectFreeRunning(1).Single());
           // That trigger is used up: the next read waits for one (about 1 s) and times out.
           Assert.Throws<exDMATimeout>(() => s.CollectFreeRunning(1));
-          s.IssueSoftwareTrigger();
-          AssertG1SeesTheFirstCrestAndTrough(s.CollectFreeRunning(1).Single());
+          // Triggers issued back to back add up. A lost one is a race with the simulator, so
+          // the pair is tried several times.
+          for (int pair = 0; pair < 20; pair++)
+          {
+            s.IssueSoftwareTrigger();
+            s.IssueSoftwareTrigger();
+            AcqResult[] r = s.CollectFreeRunning(2);
+            Assert.Equal(2, r.Length);
+            foreach (var x in r)
+              AssertG1SeesTheFirstCrestAndTrough(x);
+          }
         }
         finally { s.StopCollection(); }
       }
@@ -261,6 +270,36 @@ namespace nsTests
           {
             AssertWaveformIsTheBurst(x);
             AssertG1SeesTheFirstCrestAndTrough(x);
+          }
+        }
+        finally { s.StopCollection(); }
+      }
+      finally { s.board.Dispose(); }
+    }
+
+    // Every third trigger is a full download. Read in twos, trigger 3 lands in the first slot,
+    // which held a window-sized capture, and trigger 5, window-sized, in the same slot after it.
+    [Fact]
+    public void Job4_FullDownloadsAndWindowCapturesShareTheFreeRunSlots()
+    {
+      var s = new ALShell(0, 1);
+      try
+      {
+        s.StartCollection(ParamsWithGate(0.25), 3);
+        try
+        {
+          int window = s.CollectFreeRunning(2)[0].Waveforms[0].Data.Length;
+          for (int read = 2; read <= 3; read++)
+          {
+            AcqResult[] r = s.CollectFreeRunning(2);
+            Assert.Equal(read == 2, r[0].Waveforms[0].FullWaveform);
+            Assert.Equal(read == 3, r[1].Waveforms[0].FullWaveform);
+            foreach (var x in r)
+            {
+              Assert.Equal(x.Waveforms[0].FullWaveform, x.Waveforms[0].Data.Length > window);
+              AssertWaveformIsTheBurst(x);
+              AssertG1SeesTheFirstCrestAndTrough(x);
+            }
           }
         }
         finally { s.StopCollection(); }

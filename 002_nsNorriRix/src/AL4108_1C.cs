@@ -261,7 +261,7 @@ namespace nsNorriRix {
 				/// <param name="NumGates">Number of Gates per Waveform</param>
 				/// <returns>The Result object created</returns>
 				protected override Result BuildNewResult(AcqParams_AL4108 ap, int WaveformLength, int NumGates) {
-					return new Result(ap, WaveformLength, 2, NumGates, 1);
+					return new Result(ap, WaveformLength, 4, NumGates, 1);
 				}
 				#endregion
 				#endregion

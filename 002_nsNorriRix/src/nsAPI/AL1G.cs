@@ -608,7 +608,7 @@ namespace nsNorriRix.nsAPI {
             r[i] = AcqResultFromHW(rHW[i]);
           else {
             AcqResult ar = new AcqResult(m_AP);
-            r[i] = MiscFunctions.SWPeakDetect(avgResults[0], m_AP, SWGateTree, ref ar);
+            r[i] = MiscFunctions.SWPeakDetect(avgResults[i], m_AP, SWGateTree, ref ar);
           }
         }
         return r;

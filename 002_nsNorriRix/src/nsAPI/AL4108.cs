@@ -399,9 +399,7 @@ namespace nsNorriRix.nsAPI
                     else                                                    //otherwise do the Alighned Averaging.
                     {
                         AcqResult tAP = new AcqResult(m_AP);
-                        // Every element is built from AvgResult[0], so all triggers in one call
-                        // receive the same first averaged result.
-                        AppResult[i] = MiscFunctions.SWPeakDetect(AvgResult[0], m_AP, SWGateTree, ref tAP);
+                        AppResult[i] = MiscFunctions.SWPeakDetect(AvgResult[i], m_AP, SWGateTree, ref tAP);
                     }
                 }
                 return AppResult;

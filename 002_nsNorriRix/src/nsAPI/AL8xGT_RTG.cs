@@ -238,20 +238,7 @@ namespace nsNorriRix.nsAPI
             if (rtghw.NumberOfResultsToHWAverage == 0)
                 board.DoDMATransfer(ptr, size);
             else
-                DoHWAveragedDMATransfer(ptr, size);
-        }
-
-        /// <summary>
-        /// Transfers the raw records into the buffer, then averages them there in place, as the
-        /// board's own collection does. size holds whole raw records of the collection's
-        /// parameters; the averaged records fill the front of the buffer.
-        /// </summary>
-        private unsafe void DoHWAveragedDMATransfer(void* ptr, int size)
-        {
-            nsHardware.AcqParams_AL8xGT_RTG rtghw = (nsHardware.AcqParams_AL8xGT_RTG)m_APHW;
-            board.DoDMATransfer(ptr, size);
-            int numTriggers = size / (rtghw.isDMAWaveformLength + rtghw.isDMAResultSize);
-            new HWAvg_8xGT_RTG(rtghw).doHWAveraging(ptr, ptr, numTriggers);
+                board.DoHWAveragedDMATransfer(ptr, size);
         }
 
         // New for Peak BDB

@@ -348,5 +348,26 @@ namespace nsNorriRix.nsHardware
             for (int l = 0; l < LG_PeakDetector.Length; ++l)
                 LG_PeakDetector[l] = new LG_PeakDetectorSetup();
         }
+
+        public override int NumberOfTotalGates
+        {
+            get
+            {
+                int numberGates = base.NumberOfTotalGates;
+                for (int l = 0; l < LG_PeakDetector.Length; ++l)
+                    if (LG_PeakDetector[l].LinearGate.Enable)
+                        ++numberGates;
+                return numberGates;
+            }
+        }
+
+        public override int NumberOfGatesOnChannel(int Channel)
+        {
+            int numberGates = base.NumberOfGatesOnChannel(Channel);
+            for (int l = 0; l < LG_PeakDetector.Length; ++l)
+                if (LG_PeakDetector[l].LinearGate.Enable && LG_PeakDetector[l].LinearGate.Channel == Channel)
+                    ++numberGates;
+            return numberGates;
+        }
     }
 }

@@ -255,8 +255,8 @@ namespace nsNorriRix.nsHardware.nsAL81G_LG
                 if (g.TOFPP > isess) g.TOFPP -= isess;
                 if (g.TOFNP > isess) g.TOFNP -= isess;
 
-                // The gate result always takes the last slot of the Gates array, replacing
-                // whatever the base parse placed there.
+                // The gate result takes the last slot of the Gates array, the one that
+                // LG_ProcessingSetup counts for the linear gate.
                 r.Gates[r.Gates.Length - 1] = (HWGateResult)g;
                 cn += 5 * 4;
             }

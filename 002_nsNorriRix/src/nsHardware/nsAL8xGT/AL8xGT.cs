@@ -1554,6 +1554,20 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
         }
 
         /// <summary>
+        /// Transfers the raw records of the running collection into the buffer, then averages
+        /// them there in place, as CollectFreeRunData does. The records are counted from size as
+        /// CalcDMASize counts them, full waveform downloads included.
+        /// </summary>
+        public unsafe void DoHWAveragedDMATransfer(void* ptr, int size)
+        {
+            DoDMATransfer(ptr, size);
+            int numTriggers = 0;
+            while (CalcDMASize(HWAvgMgr.AP, numTriggers + 1) <= size)
+                numTriggers++;
+            HWAvgMgr.doHWAveraging(ptr, ptr, numTriggers);
+        }
+
+        /// <summary>
         /// reads in a waveform array passed in and assigns the wave
         /// form information to the proper object member.
         /// </summary>
@@ -1722,9 +1736,10 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                 hardware.FPGA.LED3 = LedColors.Yellow;
             }
 
-            // Result objects are reused across calls and only built when the slot is empty. Their
-            // contents are overwritten by each parse.
-            if (Result == null)
+            // Result objects are reused across calls and only built when the slot is empty or its
+            // waveform length differs from this record's. Their contents are overwritten by each
+            // parse.
+            if (Result == null || Result.Waveforms[0].Data.Length != WaveformLength)
             {
                 SetProfile(eProfileRegister.S1);
                 Result = BuildNewResult(ap, WaveformLength, NumGatesCache);

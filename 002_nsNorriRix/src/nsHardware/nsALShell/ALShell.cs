@@ -846,9 +846,10 @@ namespace nsNorriRix.nsHardware.nsALShell
                 throw new exInvalidMarkerDWord(msg);
 			}
 
-            // A Result is built only on the first parse into an empty slot, sized from this
-            // trigger's waveform length and NumGatesCache. Later calls refill the same object.
-            if (Result == null)
+            // A slot's Result is built on the first parse into it, and again when this trigger's
+            // waveform length differs from it (full downloads are longer), sized from that length
+            // and NumGatesCache. Otherwise later calls refill the same object.
+            if (Result == null || Result.Waveforms[0].Data.Length != WaveformLength)
 			{
                 Result = BuildNewResult(ap, WaveformLength, NumGatesCache);
 			}
@@ -1198,10 +1199,10 @@ namespace nsNorriRix.nsHardware.nsALShell
         public void RequestTriggers(int t, int n)
         {
             // This lock is shared with the simulator loop, so the count and increment are always
-            // seen as a pair.
+            // seen as a pair. Requests add to the triggers still pending, so none is lost.
             lock (_requestLock)
             {
-                _requestedTriggers = (uint)t;
+                _requestedTriggers += (uint)t;
                 _requestedTriggerIncrement = (uint)n;
             }
         }
