@@ -50,7 +50,11 @@ namespace nsExample
 			tbFile.Text = "settings.xml";
 			bar.Controls.Add(tbFile);
 			bSave = AddButton(bar, "Save", delegate { File.WriteAllText(tbFile.Text, acq.ToXML()); Log("Saved " + tbFile.Text); });
-			bLoad = AddButton(bar, "Load", delegate { acq.FromXML(File.ReadAllText(tbFile.Text)); Log("Loaded " + tbFile.Text); });
+			bLoad = AddButton(bar, "Load", delegate {
+				acq.FromXML(File.ReadAllText(tbFile.Text));
+				cbGates.Checked = !acq.HideGateControls;
+				Log("Loaded " + tbFile.Text);
+			});
 			cbGates.Text = "Gate tree";
 			cbGates.CheckedChanged += delegate { acq.HideGateControls = !cbGates.Checked; };
 			bar.Controls.Add(cbGates);
@@ -65,8 +69,11 @@ namespace nsExample
 			acq.statusEvent += delegate(string s) { Log("Status: " + s); };
 			acq.displayErrorEvent += delegate(string s) { Log("Error: " + s); };
 			acq.dataEvent += delegate(int b, AcqResult[] r, uint t, uint m) { Interlocked.Add(ref received, r.Length); return true; };
+			// Collect N pressed while one runs is refused with an error of its own; the running
+			// one goes on, so its count and scope updates are left to its own collect-done.
 			acq.collectDoneEvent += delegate(bool error, string s) {
-				Log(string.Format("Collect done: {0} results{1}", received, error ? ", error: " + s : ""));
+				if (error) { Log("Collect error: " + s); return; }
+				Log(string.Format("Collect done: {0} results", Interlocked.Exchange(ref received, 0)));
 				BeginInvoke(new MethodInvoker(acq.StopWaveformUpdating));
 			};
 			acq.eventOpenFFT += OpenFFT;
@@ -99,7 +106,6 @@ namespace nsExample
 		/// </summary>
 		private void Collect(int n)
 		{
-			received = 0;
 			acq.AsyncCollectData(n, Math.Min(n, 10), true);
 			acq.StartWaveformUpdating();
 		}

@@ -280,7 +280,7 @@ namespace nsTests
 
     /// <summary>
     /// The scope's saved XML (settings, gate tree, waveform) read into a new scope gives the
-    /// same XML back.
+    /// same XML back, and the new scope redraws when a gate of the loaded tree is edited.
     /// </summary>
     [Fact]
     public void Scope_XmlReadBackGivesTheSameSettingsGatesAndWaveform()
@@ -300,7 +300,13 @@ namespace nsTests
         ALScopeControl2 copy = new ALScopeControl2();
         copy.FromXML(xml);
         Assert.Equal(xml, copy.ToXML());
-        copy.Dispose();
+        using (Form g = Host(copy, 800, 400))
+        {
+          int invalidated = 0;
+          copy.Invalidated += delegate { invalidated++; };
+          copy.GateTree.GetGate("G1").LengthInSeconds = 0.000003m;
+          Assert.NotEqual(0, invalidated);
+        }
       }
     }
 

@@ -115,12 +115,16 @@ namespace nsTests
         a.acq.GateControls[0].scope.ScopeDisplayLengthInSeconds = 0.000005m;
         a.acq.GateControls[0].GateTree.AddGate(
           new ALGateSettings(0.000003m, 0.000002m, 0.25m, false, ALPeakMode.Data, 1), "G1", "FSF", Color.Red);
+        a.cbGates.Checked = false;
         a.tbFile.Text = file;
         a.bSave.PerformClick();
 
         b = Open();
         b.tbFile.Text = file;
+        Assert.True(b.cbGates.Checked);
         b.bLoad.PerformClick();
+        Assert.False(b.cbGates.Checked);
+        Assert.True(b.acq.HideGateControls);
 
         AcqParams ap = b.acq.AcqControls[0].AcqParams;
         Assert.Equal(250.0, ap.ChanParams[0].InputRange.mV);
@@ -176,6 +180,39 @@ namespace nsTests
         Assert.Equal(0, late);
         Assert.Equal(0, missed);
         Assert.EndsWith("Collect done: 50 results", (string)f.log.Items[f.log.Items.Count - 1]);
+      }
+      finally { Close(f); }
+    }
+
+    // Collect N pressed again while one runs is refused in a collect-done of its own; the running
+    // one goes on to its N results and its own collect-done.
+    [Fact]
+    public void CollectNWhileOneRunsIsRefusedAndTheRunningOneEnds()
+    {
+      ExampleForm f = Open();
+      try
+      {
+        int[] results = new int[2];
+        string[] done = new string[2];
+        int ended = 0;
+        f.acq.dataEvent += delegate(int board, AcqResult[] r, uint t, uint m)
+        {
+          Interlocked.Add(ref results[board], r.Length);
+          return true;
+        };
+        f.acq.collectDoneEvent += delegate(bool error, string s)
+        {
+          done[Interlocked.Increment(ref ended) - 1] = error ? s : "";
+        };
+
+        f.nCount.Value = 200;
+        f.bCollect.PerformClick();
+        f.bCollect.PerformClick();
+        Assert.True(Pump(delegate { return ended == 2 && f.log.Items.Count == 2; }, 10000));
+        Array.Sort(done);
+        Assert.Equal(new string[] { "", "CollectAll is All ready running." }, done);
+        Assert.Equal(new int[] { 200, 200 }, results);
+        Assert.EndsWith("Collect done: 400 results", (string)f.log.Items[1]);
       }
       finally { Close(f); }
     }

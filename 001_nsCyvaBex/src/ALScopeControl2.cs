@@ -4150,9 +4150,9 @@ namespace nsCyvaBex
             }
             else if (XR.Name == "ALGateTree")
             {
-               _gateTree = new ALGateTree();
-               _gateTree.FromXML(XR.ReadOuterXml());
-               FireNewGateTreeSelected(_gateTree);
+               ALGateTree loaded = new ALGateTree();
+               loaded.FromXML(XR.ReadOuterXml());
+               GateTree = loaded;
             }
             else if (XR.Name == "ALWaveform")
             {

@@ -153,8 +153,7 @@ namespace nsCyvaBex{
 						break;
 					#endregion
 					#region Create 8xGTAs.
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT05:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGTS05:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT10A:
 					case nsNorriRix.nsAPI.eBoardType.AL8xGT05A:
 					case nsNorriRix.nsAPI.eBoardType.AL8xGT052A:
 					case nsNorriRix.nsAPI.eBoardType.AL8xGTS05A:
@@ -177,7 +176,8 @@ namespace nsCyvaBex{
 					case nsNorriRix.nsAPI.eBoardType.AL8xGTS2:
 					case nsNorriRix.nsAPI.eBoardType.AL8xGTS3:
 					case nsNorriRix.nsAPI.eBoardType.AL8xGTS15:
-					case nsNorriRix.nsAPI.eBoardType.AL8xGT10A:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGT05:
+					case nsNorriRix.nsAPI.eBoardType.AL8xGTS05:
 
 						nsNorriRix.nsAPI.AL8xGT iAL8xGT2 = new nsNorriRix.nsAPI.AL8xGT(j,1,HighSpdTransfer);
 						boards[i] = new AL8xGTBoard(iAL8xGT2);
@@ -359,14 +359,19 @@ namespace nsCyvaBex{
 		}
 		private void AsyncCollectCallbackMethod(System.IAsyncResult ar)
 		{
+			bool error = false;
+			string message = "";
 			try{
 				delegateCollect op = (delegateCollect) ar.AsyncState;
-				// EndInvoke rethrows any exception from CollectAll; the finally still raises the
-				// done event, always with false and an empty string.
+				// EndInvoke rethrows any exception from CollectAll; it reaches the host in the
+				// done event instead of ending the process from this thread pool thread.
 				op.EndInvoke(ar);
+			}catch(Exception e){
+				error = true;
+				message = e.Message;
 			}finally{			
 				if (CollectDoneEvent != null){
-					CollectDoneEvent(false,"");
+					CollectDoneEvent(error,message);
 				}
 			}
 		}
