@@ -1556,14 +1556,16 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
         /// <summary>
         /// Transfers the raw records of the running collection into the buffer, then averages
         /// them there in place, as CollectFreeRunData does. The records are counted from size as
-        /// CalcDMASize counts them, full waveform downloads included.
+        /// CalcDMASize counts them, full waveform downloads included: no more records fit than
+        /// plain ones, and each full download in them takes the place of some.
         /// </summary>
         public unsafe void DoHWAveragedDMATransfer(void* ptr, int size)
         {
             DoDMATransfer(ptr, size);
-            int numTriggers = 0;
-            while (CalcDMASize(HWAvgMgr.AP, numTriggers + 1) <= size)
-                numTriggers++;
+            AcqParams_AL8xGT ap = HWAvgMgr.AP;
+            int numTriggers = size / (ap.isDMAWaveformLength + ap.isDMAResultSize);
+            while (numTriggers > 0 && CalcDMASize(ap, numTriggers) > size)
+                numTriggers--;
             HWAvgMgr.doHWAveraging(ptr, ptr, numTriggers);
         }
 
