@@ -493,6 +493,7 @@ namespace nsCyvaBex
                 case 50: cbInputRange.SelectedIndex = 6; break;
                 case 20: cbInputRange.SelectedIndex = 7; break;
             }
+            tgcParams[cIndex].StartGain = (decimal)cp.InputRange.mV;
 
             // Setting these controls fires their ValueChanged handlers, which write the same value
             // back into the channel and call ApplyTGC for the TGC fields.
@@ -688,8 +689,8 @@ namespace nsCyvaBex
 
                     if (tgcParams[i].Enable == true)
                     {
-                        // StartGain is set only by UpdateInputRange, so it is the channel's input
-                        // range in mV.
+                        // StartGain is set from the channel's input range, so it is the channel's
+                        // input range in mV.
                         double startGain = (double)(tgcParams[i].StartGain);
                         int fflen = ffLengths[i];
                         if (!tgcParams[i].useProfile)
