@@ -1858,7 +1858,7 @@ namespace nsCyvaBex
 			if (!Absolute)
 				return (Pixel)/PixelPerVolt;
 			else
-				return (Pixel-(decimal)HalvedHeight)/PixelPerVolt;
+				return ((decimal)HalvedHeight-Pixel)/PixelPerVolt;
 		}
 
 		/// <summary>
@@ -2311,7 +2311,7 @@ namespace nsCyvaBex
 							TickXsList.Add(TickVal);
 							if (this.ShowSamples == false)
 							{
-								TheXLabels.Add(this.GetFrequencyDisplayString((decimal)i/MyWaveform.SamplingRateHz+MyWaveform.StartInSeconds));
+								TheXLabels.Add(this.GetFrequencyDisplayString(MyWaveform.ConvertSampleToFrequency(i,true)));
 							}
 							else
 							{
@@ -3137,9 +3137,9 @@ namespace nsCyvaBex
 					ReadSettingsXML(XTR.ReadOuterXml());
 				else if (XTR.Name == "ALGateTree")
 				{
-					MyGateTree = new ALGateTree();
-					MyGateTree.FromXML(XTR.ReadOuterXml());
-					FireNewGateTreeSelected(MyGateTree);
+					ALGateTree loaded = new ALGateTree();
+					loaded.FromXML(XTR.ReadOuterXml());
+					GateTree = loaded;
 				}
 				else if (XTR.Name == "ALWaveform")	
 				{
@@ -3300,6 +3300,8 @@ namespace nsCyvaBex
 			// The label offset passed is 0, so the cursor lands in plot coordinates, matching how
 			// the X cursors are stored. The cursor fields are set directly and only the change
 			// event is fired.
+			if (MyWaveform == null)
+				return;
 			MyXMeasurementCursorLeft = (int)MyWaveform.ConvertXSample((long)StartSample,(long)LengthInSamples,0,ScopeDisplayWidth,false,(long)MyWaveform.Get3dBDownIndexLeft());
 			MyXMeasurementCursorRight = (int)MyWaveform.ConvertXSample((long)StartSample,(long)LengthInSamples,0,ScopeDisplayWidth,false,(long)MyWaveform.Get3dBDownIndexRight());
 			FireMeasurementCursorChanged();
@@ -3307,6 +3309,8 @@ namespace nsCyvaBex
 
 		public void Set6dB()
 		{
+			if (MyWaveform == null)
+				return;
 			MyXMeasurementCursorLeft = (int)MyWaveform.ConvertXSample((long)StartSample,(long)LengthInSamples,0,ScopeDisplayWidth,false,(long)MyWaveform.Get6dBDownIndexLeft());
 			MyXMeasurementCursorRight = (int)MyWaveform.ConvertXSample((long)StartSample,(long)LengthInSamples,0,ScopeDisplayWidth,false,(long)MyWaveform.Get6dBDownIndexRight());
 			FireMeasurementCursorChanged();
