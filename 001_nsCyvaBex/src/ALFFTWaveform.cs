@@ -350,7 +350,7 @@ namespace nsCyvaBex
 			{
 				// Bin width is SamplingRateHz/2/Length. For example, 48000 Hz over 1024 samples
 				// gives 23.4375 Hz per sample.
-				return FrequencyInHz / ((MySamplingRateHz / 2 / MyWaveformData.Length) - MyWaveformStartInSeconds);
+				return (FrequencyInHz + MyWaveformStartInSeconds) / (MySamplingRateHz / 2 / MyWaveformData.Length);
 			}
 			else
 			{
