@@ -153,6 +153,8 @@ namespace nsCyvaBex
             // RemoveChild drops the whole subtree, so every gate that follows the removed one goes
             // with it.
             parent.RemoveChild(GateName);
+            if (MySelectedNode != null && MyHeadNode.FindChild(MySelectedNode.Name) != MySelectedNode)
+                MySelectedNode = null;
 
 
             FireGateTreeModified();
@@ -451,8 +453,9 @@ namespace nsCyvaBex
         /// <param name="XMLText">XML text string with the complete gate tree description.</param>
         public void FromXML(string XMLText)
         {
-            // The old tree is discarded up front, so a parse failure leaves the head node null
-            // rather than the previous tree.
+            // The old tree is set aside up front and put back if parsing fails.
+            ALGateTreeNode oldhead = MyHeadNode;
+            ALGateTreeNode oldselected = MySelectedNode;
             MyHeadNode = null;
             StringReader sr = new StringReader(XMLText);
             XmlTextReader tr = new XmlTextReader(sr);
@@ -460,93 +463,105 @@ namespace nsCyvaBex
             // named in the text.
             tr.XmlResolver = null;
             tr.WhitespaceHandling = WhitespaceHandling.None;
-            if (!tr.Read())
+            try
             {
-                return; // error the file is empty
-            }
-            // The root element name is adopted, so a tree saved under a custom ConfigNodeName
-            // reloads under that same name.
-            ConfigNodeName = tr.Name;
-            bool readsuccess = tr.Read();
-            while (readsuccess)
-            {
-                //read gate name
-                if (tr.Name == "ALGate")
+                if (!tr.Read())
                 {
-
-                    //get gate name
-                    tr.MoveToFirstAttribute();
-                    string GateName = tr.Value;
-
-                    //if MyHeadNode is null, this is the first node, and it better be absolutegate!
-                    if ((MyHeadNode==null) && (GateName!=AbsoluteGateName))
-                        throw new Exception("Error loading gate tree, Absolute gate not found");
-
-                    //read through a bunch of stuff we don't care about right now
-                    tr.Read();
-                    ALGateSettings NewSettings = new ALGateSettings();
-                    ALGateResults NewResults = new ALGateResults();
-                    ALGateCollectionSettings NewCollectSettings = new ALGateCollectionSettings();
-                    Color NewColor = Color.Black;
-                    string NewFollowedGateName = "";
-                    // Each ReadOuterXml consumes the whole element and leaves the reader on the
-                    // next sibling, so the sections must appear in this exact order.
-                    if (tr.Name == "ALGateSettings")
-                    {
-                        //get the settings
-                        NewSettings.FromXML(tr.ReadOuterXml());
-                    }
-                    else
-                        throw new Exception("Error loading gate, not in proper format.");
-                    if (tr.Name == "ALGateResults")
-                    {
-                        //get the results!
-                        NewResults.FromXML(tr.ReadOuterXml());
-                    }
-                    else
-                        throw new Exception("Error loading gate, not in proper format.");
-                    // The collection settings section is optional, unlike the others, so older
-                    // files without it still load with defaults.
-                    if (tr.Name == "ALGateCollectionSettings")
-                    {
-                        //get the settings
-                        NewCollectSettings.FromXML(tr.ReadOuterXml());
-                    }
-
-                    if (tr.Name == "Other")
-                    {
-                        Config c = new Config(tr.ReadOuterXml());
-                        // Colour is stored as a signed ARGB integer from Color.ToArgb, so a value
-                        // such as -16777216 round-trips to opaque black.
-                        NewColor = Color.FromArgb(int.Parse(c["GateColor"]));
-                        NewFollowedGateName = c["FollowedGateName"];
-
-                    }
-                    else
-                        throw new Exception("Error loading gate, not in proper format.");
-
-
-                    //create the new thing in the tree
-                    if (GateName == AbsoluteGateName)
-                    {
-                        MyHeadNode = new ALGateTreeNode(NewSettings, GateName, NewColor, null);
-                        MyHeadNode.Results = NewResults;
-                        //via hack! copy the collection settings anyway!
-                        GetGate(GateName).CollectionSettings.CollectWF = NewCollectSettings.CollectWF;
-                    }
-                    else
-                    {
-                        // AddGate also selects each loaded gate, so after loading the last gate in
-                        // the file is the selected one.
-                        AddGate(NewSettings, GateName, NewFollowedGateName, NewColor);
-                        GetGate(GateName).Results = NewResults;
-                        GetGate(GateName).CollectionSettings=NewCollectSettings;
-                    }
-
+                    MyHeadNode = oldhead;
+                    return; // error the file is empty
                 }
-                // After a gate the reader sits on its end element; this read moves on to the next
-                // gate or ends the loop.
-                readsuccess = tr.Read();
+                // The root element name is adopted, so a tree saved under a custom ConfigNodeName
+                // reloads under that same name.
+                ConfigNodeName = tr.Name;
+                bool readsuccess = tr.Read();
+                while (readsuccess)
+                {
+                    //read gate name
+                    if (tr.Name == "ALGate")
+                    {
+
+                        //get gate name
+                        tr.MoveToFirstAttribute();
+                        string GateName = tr.Value;
+
+                        //if MyHeadNode is null, this is the first node, and it better be absolutegate!
+                        if ((MyHeadNode==null) && (GateName!=AbsoluteGateName))
+                            throw new Exception("Error loading gate tree, Absolute gate not found");
+
+                        //read through a bunch of stuff we don't care about right now
+                        tr.Read();
+                        ALGateSettings NewSettings = new ALGateSettings();
+                        ALGateResults NewResults = new ALGateResults();
+                        ALGateCollectionSettings NewCollectSettings = new ALGateCollectionSettings();
+                        Color NewColor = Color.Black;
+                        string NewFollowedGateName = "";
+                        // Each ReadOuterXml consumes the whole element and leaves the reader on the
+                        // next sibling, so the sections must appear in this exact order.
+                        if (tr.Name == "ALGateSettings")
+                        {
+                            //get the settings
+                            NewSettings.FromXML(tr.ReadOuterXml());
+                        }
+                        else
+                            throw new Exception("Error loading gate, not in proper format.");
+                        if (tr.Name == "ALGateResults")
+                        {
+                            //get the results!
+                            NewResults.FromXML(tr.ReadOuterXml());
+                        }
+                        else
+                            throw new Exception("Error loading gate, not in proper format.");
+                        // The collection settings section is optional, unlike the others, so older
+                        // files without it still load with defaults.
+                        if (tr.Name == "ALGateCollectionSettings")
+                        {
+                            //get the settings
+                            NewCollectSettings.FromXML(tr.ReadOuterXml());
+                        }
+
+                        if (tr.Name == "Other")
+                        {
+                            Config c = new Config(tr.ReadOuterXml());
+                            // Colour is stored as a signed ARGB integer from Color.ToArgb, so a value
+                            // such as -16777216 round-trips to opaque black.
+                            NewColor = Color.FromArgb(int.Parse(c["GateColor"]));
+                            NewFollowedGateName = c["FollowedGateName"];
+
+                        }
+                        else
+                            throw new Exception("Error loading gate, not in proper format.");
+
+
+                        //create the new thing in the tree
+                        if (GateName == AbsoluteGateName)
+                        {
+                            MyHeadNode = new ALGateTreeNode(NewSettings, GateName, NewColor, null);
+                            MyHeadNode.Results = NewResults;
+                            //via hack! copy the collection settings anyway!
+                            GetGate(GateName).CollectionSettings.CollectWF = NewCollectSettings.CollectWF;
+                        }
+                        else
+                        {
+                            // AddGate also selects each loaded gate, so after loading the last gate in
+                            // the file is the selected one.
+                            AddGate(NewSettings, GateName, NewFollowedGateName, NewColor);
+                            GetGate(GateName).Results = NewResults;
+                            GetGate(GateName).CollectionSettings=NewCollectSettings;
+                        }
+
+                    }
+                    // After a gate the reader sits on its end element; this read moves on to the next
+                    // gate or ends the loop.
+                    readsuccess = tr.Read();
+                }
+                if (MyHeadNode == null)
+                    MyHeadNode = oldhead;
+            }
+            catch
+            {
+                MyHeadNode = oldhead;
+                MySelectedNode = oldselected;
+                throw;
             }
         }
         #endregion
