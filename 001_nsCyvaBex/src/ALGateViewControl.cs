@@ -663,49 +663,49 @@ public class ALGateViewControl : UserControl {
 
 	protected void nudGateStart_ValueChanged(object sender, EventArgs e) {
 		// Display microseconds are converted back to seconds, so 12.500 gives 0.0000125.
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.StartInSeconds = nudGateStart.Value / 1000000M;
 		SuppressGateChangeEventCounter--;}
 
 	protected void nudGateLength_ValueChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.LengthInSeconds = nudGateLength.Value / 1000000M;
 		SuppressGateChangeEventCounter--;}
 
 	protected void nudThreshold_ValueChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.ThresholdVoltage = nudThreshold.Value;
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkAbsPeak_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectAbsolutePeak = chkAbsPeak.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkPosPeak_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectPositivePeak = chkPosPeak.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkNegPeak_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectNegativePeak = chkNegPeak.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkAbsTOF_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectAbsoluteTOF = chkAbsTOF.Checked;
@@ -721,7 +721,7 @@ public class ALGateViewControl : UserControl {
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkPosTOF_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectPositiveTOF = chkPosTOF.Checked;
@@ -734,7 +734,7 @@ public class ALGateViewControl : UserControl {
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkNegTOF_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectNegativeTOF = chkNegTOF.Checked;
@@ -747,7 +747,7 @@ public class ALGateViewControl : UserControl {
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkRETOF_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectTOFRisingEdge = chkRETOF.Checked;
@@ -760,7 +760,7 @@ public class ALGateViewControl : UserControl {
 		SuppressGateChangeEventCounter--;}
 
 	protected void chkFETOF_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectTOFFallingEdge = chkFETOF.Checked;
@@ -773,49 +773,49 @@ public class ALGateViewControl : UserControl {
 		SuppressGateChangeEventCounter--;}
 
 	protected void cbChannel_SelectedIndexChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.Channel = cbChannel.SelectedIndex;
 		SuppressGateChangeEventCounter--;}
 
 	private void chkWFs_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectWF = chkWFs.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	private void chkAbsThk_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectThicknessAbsoluteTOF = chkAbsThk.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	private void chkPosThk_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectThicknessPositiveTOF = chkPosThk.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	private void chkNegThk_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectThicknessNegativeTOF = chkNegThk.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	private void chkREThk_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectThicknessTOFRisingEdge = chkREThk.Checked;
 		SuppressGateChangeEventCounter--;}
 
 	private void chkFEThk_CheckedChanged(object sender, EventArgs e) {
-		if( SuppressGateChangeEventCounter > 0 ) {
+		if( SuppressGateChangeEventCounter > 0 || MyGate == null ) {
 			return;}
 		SuppressGateChangeEventCounter++;
 		MyGate.CollectionSettings.CollectThicknessTOFFallingEdge = chkFEThk.Checked;
