@@ -113,6 +113,7 @@ namespace nsCyvaBex
 			// Cleared before the thread is aborted so the status loop also stops if the abort
 			// fails.
 			collectStatus = false;
+			CollectFreeRunning = false;
 			if( disposing )
 			{
 				if(StatusThread!=null)
