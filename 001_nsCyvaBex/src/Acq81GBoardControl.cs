@@ -616,7 +616,7 @@ namespace nsCyvaBex
 		}
 		/// <summary>
 		/// The loop ends when StopFreeRunningCollect clears the flag or the board is disabled. An
-		/// exception also ends the loop, and it is swallowed without raising eventFreeRunError.
+		/// exception also ends the loop, clears the flag and raises eventFreeRunError.
 		/// </summary>
 		private void FreeRunningCollect()
 		{
@@ -632,7 +632,11 @@ namespace nsCyvaBex
 			}
 			catch(Exception e)
 			{
-				e.ToString();
+				if(!(e is ThreadAbortException))
+				{
+					CollectFreeRunning = false;
+					FireeventFreeRunError(e.Message);
+				}
 			}
 			Collecting = false;
 		}
