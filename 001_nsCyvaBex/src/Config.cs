@@ -95,12 +95,53 @@ public class Config
 		
 		XmlDocument doc = new XmlDocument();
 		
-		// add root:Settings
-		XmlElement root = doc.CreateElement("Settings"); 
-		doc.AppendChild(root);
+		// reuse this section of an existing file, or add it
+		XmlElement root = null;
+		if (filename != null && System.IO.File.Exists(filename))
+		{
+			XmlTextReader reader	= new XmlTextReader(filename);
+			reader.XmlResolver		= null;
+			try
+			{
+				doc.Load(reader);
+			}
+			catch (XmlException)
+			{
+				// a file that is not XML is overwritten, as before
+				doc = new XmlDocument();
+			}
+			finally
+			{
+				reader.Close();
+			}
+			XmlNodeList nodes		= doc.GetElementsByTagName(nodeName);
+			if (nodes.Count > 0)
+			{
+				root = (XmlElement)nodes[nodes.Count - 1];
+			}
+		}
+		if (root == null)
+		{
+			root = doc.CreateElement(nodeName);
+			if (doc.DocumentElement == null)
+			{
+				doc.AppendChild(root);
+			}
+			else
+			{
+				doc.DocumentElement.AppendChild(root);
+			}
+		}
+		else
+		{
+			while (root.HasChildNodes)
+			{
+				root.RemoveChild(root.FirstChild);
+			}
+		}
 
 		// add key and value elements
-		foreach(DictionaryEntry de in settings)
+		foreach(DictionaryEntry de in (settings != null ? settings : new Hashtable()))
 		{
 			XmlElement element		= doc.CreateElement("add");
 			element.SetAttribute("key", (string)de.Key);
@@ -131,7 +172,7 @@ public class Config
 
 
 		// add key and value elements
-		foreach(DictionaryEntry de in settings)
+		foreach(DictionaryEntry de in (settings != null ? settings : new Hashtable()))
 		{
 			XmlElement element		= doc.CreateElement("add");
 			element.SetAttribute("key", (string)de.Key);
