@@ -230,7 +230,7 @@ namespace nsAG_Assembly_LORBERIO
 			// Byte 0x21 also holds FPGA_8200's _ENCSWAPPINS at mask 0x02, between these two
 			// fields.
 			_AG_WFBINARYMODE   = new TRegister(P,0x21,eREG_SIZE.RBW_BYTE,0x04,2);
-			_AG_WFRECTIFICATION = new TRegister(P,0x21,eREG_SIZE.RBW_BYTE,0x03,0);
+			_AG_WFRECTIFICATION = new TRegister(P,0x21,eREG_SIZE.RBW_BYTE,0x01,0);
 
 			//continue Ag0
 			_AG0_PEAKVAL  = new TRegByte(P,0x22);
