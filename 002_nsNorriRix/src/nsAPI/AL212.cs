@@ -462,10 +462,9 @@ namespace nsNorriRix.nsAPI
 				// to that detector's ending offset, which is why start is passed by ref.
 				if((pd.Reference == newReference) && (pd.EndingOffset + 2 < start))
 				{	// Same reference type found, starting after its last gate
-					start = start - pd.EndingOffset;
-
 					if(gates<pd.Gates.Length)
 					{	// There is room for another gate
+						start = start - pd.EndingOffset;
 						return pd;
 					}
 				}
@@ -653,6 +652,7 @@ namespace nsNorriRix.nsAPI
 						throw new exAPI("Can't set up peak detectors");
 					}
 				}
+				catch(exAPI) { throw; }
 				catch { }
 			}
 
@@ -834,9 +834,9 @@ namespace nsNorriRix.nsAPI
 		delegate nsNorriRix.nsHardware.Result CollectDataDelegate(nsNorriRix.nsHardware.AcqParams_AL212 ap);
 
 		public AcqResult[] CollectAcquisition(AcqParams_AL212 ap, int NumTriggers) {
+			if(Collecting) throw new exAPI("Already Collecting, Can't start another collection.");
 			try
 			{
-				if(Collecting) throw new exAPI("Already Collecting, Can't start another collection.");
 
 				Collecting = true;
 				m_AP = ap;
