@@ -1073,11 +1073,11 @@ namespace nsNorriRix.nsAPI
 				// made relative to that last gate's end.
 				if (PDS.Reference == reference_enum && (PDS.EndingOffset + 2) < start)
 				{
-					start = start - PDS.EndingOffset;
 					// When the detector's gate slots are all used, the loop goes on to the next
 					// detector instead of returning this one.
 					if (index < PDS.Gates.Length)
 					{
+						start = start - PDS.EndingOffset;
 						return PDS;
 					}
 				}
@@ -1252,6 +1252,10 @@ namespace nsNorriRix.nsAPI
                         throw new exAPI("Can't set up peak detectors");
                     }
 
+                }
+                catch (exAPI)
+                {
+                    throw;
                 }
                 catch
                 { }
