@@ -50,6 +50,7 @@ namespace nsNorriRix.nsAPI
 				ResultPackets = ap.ResultPackets;
 				FrameSize = ap.FrameSize;
 				RTGTransferSize = ap.RTGTransferSize;
+				RTGEncTransferSize = ap.RTGEncTransferSize;
 				RTGResultSize = ap.RTGResultSize;
                 // The Enc* and Timestamp* fields are declared in another part of this partial
                 // class.
