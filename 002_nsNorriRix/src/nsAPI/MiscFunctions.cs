@@ -79,7 +79,7 @@ namespace nsNorriRix.nsAPI
               else
               {
                 if( firstFoundFolloweridx<0 ) firstFoundFolloweridx = arrIdx+wfCount;
-                offset = rHW[firstFoundFolloweridx].Followers[0].TOF - rHW[arrIdx+wfCount].Followers[0].TOF;
+                offset += rHW[firstFoundFolloweridx].Followers[0].TOF - rHW[arrIdx+wfCount].Followers[0].TOF;
                 if( offset<minLen ) minLen = offset;
                 if( offset>maxLen ) maxLen = offset;
               }
