@@ -302,8 +302,8 @@ namespace nsNorriRix.nsAPI
 			int start =  (int)(sampRate * refTime);
 
 			res.Start = start;
-			// Unlike the 8-bit version, AbsStart adds refTime instead of the waveform start.
-			res.AbsStart.us = gn.Start.us + refTime;
+			// As in the 8-bit version, AbsStart adds the waveform start.
+			res.AbsStart.us = gn.Start.us + wf.wfParams.WFStart.us;
 			res.GateStart = gn.Start;
 			res.GateLen = gn.Length;
 			res.Length = (int)(gn.Length.us * sampRate);
