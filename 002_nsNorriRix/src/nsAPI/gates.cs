@@ -119,11 +119,13 @@ namespace nsNorriRix.nsAPI
         {
         }
         /// <summary>
-        /// ClearCounters, DirectionControl and DirectionPol are not copied, so a clone gets their
-        /// default values.
+        /// ClearCounters, DirectionControl and DirectionPol are copied along with the other settings.
         /// </summary>
         public EncTrigger(EncTrigger e)
         {
+            ClearCounters = e.ClearCounters;
+            DirectionControl = e.DirectionControl;
+            DirectionPol = e.DirectionPol;
             Increment = e.Increment;
             LowerLimitPosition = e.LowerLimitPosition;
             UpperLimitPosition = e.UpperLimitPosition;
@@ -275,9 +277,11 @@ namespace nsNorriRix.nsAPI
                         TriggerMode = (AcqParams.eTriggerMode)eTriggerMode.Software;
                         break;
                     case "SWnoSMC":
+                    case "SoftwareSMCOutDisable":
                         TriggerMode = (AcqParams.eTriggerMode)eTriggerMode.SoftwareSMCOutDisable;
                         break;
                     case "Manual":
+                    case "ManualSoftware":
                         TriggerMode = (AcqParams.eTriggerMode)eTriggerMode.ManualSoftware;
                         break;
                     case "BNC":
