@@ -28,14 +28,14 @@ namespace nsNorriRix.nsAPI
         }
 
         /// <summary>
-        /// GetEntryAssembly returns null when there is no managed entry point, and CodeBase gives a
-        /// URI-form path rather than a plain file path.
+        /// GetEntryAssembly returns null when there is no managed entry point, and then this library's
+        /// own assembly is named. CodeBase gives a URI-form path rather than a plain file path.
         /// </summary>
         public string AppName()
         {
             Assembly TheAssembly;
 
-            TheAssembly = Assembly.GetEntryAssembly();
+            TheAssembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             return TheAssembly.CodeBase;
         }
 
