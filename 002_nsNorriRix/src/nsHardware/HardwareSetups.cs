@@ -31,6 +31,7 @@ namespace nsNorriRix.nsHardware
             Offset = g.Offset;
             Length = g.Length;
             Threshold = g.Threshold;
+            ConsiderThreshold = g.ConsiderThreshold;
             Channel = g.Channel;
             Absmode = g.Absmode;
             Enable = g.Enable;
