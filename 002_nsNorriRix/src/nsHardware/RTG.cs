@@ -120,7 +120,7 @@ namespace nsNorriRix.nsHardware
 							
 							int FSFTOF = 0;
 							int NOD = 0;
-							ProcessingSetup P = a.Processing;
+							ProcessingSetup P = a != null ? a.Processing : null;
 							// FSF1-referenced gates start relative to the first follower. Its
 							// measured TOF is used when found, otherwise its configured offset,
 							// less the negative offset delay.
