@@ -121,11 +121,11 @@ namespace nsNorriRix.nsHardware.SupportHW
     public void SetDAC(byte chan, ushort data)
     {
       if(chan > 3)                  throw new exInvalidChannel(chan);
-      // A write is sent only when the value changes, but the channel is still marked Ready either
-      // way.
+      // A write is sent when the value changes or the channel is uninitialised, but the channel is
+      // still marked Ready either way.
       if(State[chan] == eDACState.PoweredDown)    throw new exDACPoweredDown();
 
-      if (Value[chan] != data)
+      if (Value[chan] != data || State[chan] == eDACState.Uninitlized)
       {
         i2c.Data        = addr;               //You must rewrite the device address in random mode
         if (i2c.send_cmd(I2C_CMD.WRITE | I2C_CMD.START) != true) throw new exAD5315("I2C Addressing of AD5315 address " + addr.ToString("X2") + " Failed");      
