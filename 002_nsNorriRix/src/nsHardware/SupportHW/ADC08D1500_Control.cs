@@ -78,19 +78,19 @@ public class ADC08D1500_OFFSET : IDAC
 			Value[chan] = data;
 			if(chan == 0)
 			{
-				// Values below 2047 are sent as data/8 with flag 1, and the rest as (data-2048)/8
-				// with flag 0. For example, 1000 gives 125 with flag 1, and 3000 gives 119 with
+				// Values below 2047 are sent as (2047-data)/8 with flag 1, and the rest as (data-2048)/8
+				// with flag 0. For example, 1000 gives 130 with flag 1, and 3000 gives 119 with
 				// flag 0. A value of 2047 falls into the second branch and gives -1/8, which is 0
 				// in integer division.
 				if(data < 2047)
-					chip.iOffset(data / 8, 1);
+					chip.iOffset((2047 - data) / 8, 1);
 				else
 					chip.iOffset((data - 2048) / 8, 0);
 			}
 			else
 			{
 				if(data < 2047)
-					chip.qOffset(data / 8, 1);
+					chip.qOffset((2047 - data) / 8, 1);
 				else
 					chip.qOffset((data - 2048) / 8, 0);
 			}
