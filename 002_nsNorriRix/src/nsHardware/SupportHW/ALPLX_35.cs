@@ -565,6 +565,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 			fixed( byte * pTest = buffer ) {
 				rc = PlxSerialEepromWrite(Handle, eEEPROM_TYPE.Eeprom93CS56, pTest,256);	// Returns API code!
 			}
+			if (rc != RETURN_CODE.ApiSuccess)
+			{
+				throw new exPLXEEPROM("SerialEepromWrite failed: " + rc.ToString());
+			}
 		}
 
 		/// <summary>
