@@ -746,9 +746,10 @@ namespace nsNorriRix.nsHardware.SupportHW
                 RETURN_CODE_52 retcode = PlxPci_DmaTransferUserBuffer(ref Device, 0, &DmaSingle, DmaTimeout);
                 if (retcode != RETURN_CODE_52.ApiSuccess)
                 {
-                    // A failed transfer return is not reported from here. Failure surfaces only
-                    // through the DmaStatus check below.
-                    DmaTimeout = 0;
+                    // A failed transfer return aborts and closes the channel and throws.
+                    DmaControl(0, eDMA_COMMAND.DmaAbort);
+                    DmaClose(0);
+                    throw new exIDMA(String.Format("DMA Error {0}", ConvertReturnCode(retcode)));
                 }
 
                 RETURN_CODE ret;
@@ -768,7 +769,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 
         /// <summary>
         /// Same sequence as the array overload, but the caller must keep the memory pinned and at
-        /// least Size bytes long for the whole call. The transfer's own return code is ignored.
+        /// least Size bytes long for the whole call. A failed transfer return code throws.
         /// </summary>
         public unsafe void DoDMATransferWithSize(void* buffer, int Size)
         {
@@ -788,7 +789,13 @@ namespace nsNorriRix.nsHardware.SupportHW
 
             DmaSingle.Flags = 0x2;
             UInt64 DmaTimeout = 1000;
-            PlxPci_DmaTransferUserBuffer(ref Device, 0, &DmaSingle, DmaTimeout);
+            RETURN_CODE_52 retcode = PlxPci_DmaTransferUserBuffer(ref Device, 0, &DmaSingle, DmaTimeout);
+            if (retcode != RETURN_CODE_52.ApiSuccess)
+            {
+                DmaControl(0, eDMA_COMMAND.DmaAbort);
+                DmaClose(0);
+                throw new exIDMA(String.Format("DMA Error {0}", ConvertReturnCode(retcode)));
+            }
             RETURN_CODE ret;
             ret = DmaStatus(0);
             DmaClose(0);
@@ -876,7 +883,10 @@ namespace nsNorriRix.nsHardware.SupportHW
                 x += (UInt32)pBuff[i + 1] << 24;
                 x += (UInt32)pBuff[i + 2];
                 x += (UInt32)pBuff[i + 3] << 8;
-                PlxPci_EepromWriteByOffset(ref Device, i, x);
+                if (PlxPci_EepromWriteByOffset(ref Device, i, x) != RETURN_CODE_52.ApiSuccess)
+                {
+                    throw new exPLXEEPROM("EEPROM write failed.");
+                }
             }
         }
         #endregion
