@@ -138,13 +138,13 @@ namespace nsNorriRix.nsHardware.SupportHW
                         rs += (i + 1).ToString("X3") + ": ";
                 }
             }
-            // Writes each selector 0 to 7 into byte 16 of the FPGA window. The rows print bytes 0
-            // to 15 of the regs snapshot taken before the loop, so all eight rows show the same
-            // values.
+            // Writes each selector 0 to 7 into byte 16 of the FPGA window. After each write the
+            // registers are read again and the row prints bytes 0 to 15 of that read.
             for (byte k = 0; k <= 7; k++)
             {
                 rs += "\n010: ";
                 Set_byte(16, k);
+                regs = ReadAll();
                 for (int i = 0; i < 16; i++)
                 {
                     rs += regs[i].ToString("X2") + " ";
