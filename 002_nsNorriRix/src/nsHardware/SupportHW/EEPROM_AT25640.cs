@@ -231,6 +231,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 					EEPROM[i+4] = (byte)((value & 0x00ff0000) >> 16);
 					EEPROM[i+5] = (byte)((value & 0xff000000) >> 24);
 					CrCount += (short)6;
+					SmCount = (short)0;
 					this.SharedMemory = sharedmem;
 					// return count
 					return CrCount/6;
@@ -281,7 +282,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 					// 0x0004+crcount is mem len word
 					// 0x0004+crcount+2 is smem
 					// move bytes after x, 6 bytes down
-					for(int i = x; i < (4 + CrCount + 2 + SmCount); i++)
+					int end = 4 + CrCount + 2 + SmCount;
+					for(int i = x; i < end; i++)
 					{
 						EEPROM[i] = EEPROM[i+6];
 						EEPROM[i+6] = 0; 
