@@ -345,7 +345,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 				buffer  += (UInt32)pBuff[addr+1] << 24;
 				buffer  += (UInt32)pBuff[addr+2];
 				buffer  += (UInt32)pBuff[addr+3] << 8;
-				PlxPci_EepromWriteByOffset(ref Device,addr,buffer);
+				if(PlxPci_EepromWriteByOffset(ref Device,addr,buffer) != RETURN_CODE_52.ApiSuccess)
+					throw new exPLXEEPROM("EEPROM write failed in SerialWrite.");
 			}
 		}
 
