@@ -594,7 +594,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 			for ( Int16 i = 0; i < size; i+=4 )
 			{
 				// Buff is a stack local, so its address is stable for the call without fixed.
-				PlxPci_EepromReadByOffset(ref Device,i,new UIntPtr(&Buff));
+				if(PlxPci_EepromReadByOffset(ref Device,i,new UIntPtr(&Buff)) != RETURN_CODE_63.ApiSuccess)
+				{
+					throw (new exPLXEEPROM("EEPROM read failed."));
+				}
 				pBuff[i]	= (byte)((Buff & 0x00FF0000) >> 16);
 				pBuff[i+1]	= (byte)((Buff & 0xFF000000) >> 24);
 				pBuff[i+2]	= (byte)( Buff & 0x000000FF);
@@ -617,7 +620,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 				Buff += (uint)pBuff[i+1] << 24;
 				Buff += (uint)pBuff[i+2];
 				Buff += (uint)pBuff[i+3] << 8;
-				PlxPci_EepromWriteByOffset(ref Device,i,Buff);
+				if(PlxPci_EepromWriteByOffset(ref Device,i,Buff) != RETURN_CODE_63.ApiSuccess)
+				{
+					throw (new exPLXEEPROM("EEPROM write failed."));
+				}
 			}
 		}
 
