@@ -429,7 +429,8 @@ namespace nsNorriRix.nsHardware.SupportHW
             // range.
             for (i = 0; i < size; i += 4)
             {
-                PlxPci_EepromReadByOffset(ref Device, i, ((UIntPtr)(void*)((UInt32*)&temp)));
+                if (PlxPci_EepromReadByOffset(ref Device, i, ((UIntPtr)(void*)((UInt32*)&temp))) != RETURN_CODE_71.ApiSuccess)
+                    throw new exPLXEEPROM("EEPROM read failed in SerialRead.");
                 // The bytes of each word are stored in the order 16-23, 24-31, 0-7, 8-15. For
                 // example, a word read as 0xAABBCCDD becomes the buffer bytes BB, AA, DD, CC.
                 // SerialWrite uses the inverse order, so the two methods must change together.
