@@ -41,38 +41,43 @@ namespace nsNorriRix.nsHardware.SupportHW
       if(waitMutex != null)
       {
         // Waits up to 2 s for the lock, and Set releases it for the next caller. An exception
-        // thrown after this wait leaves the event unsignalled.
+        // thrown after this wait still signals the event.
         if(!waitMutex.WaitOne(2000, false))
           throw new System.ApplicationException(
             string.Format("Timeout waiting for Mutex in TRegister.Get, Addr={0:X}", Address));
       }
 
       uint t;
-      switch(Size)
+      try
       {
-        case eREG_SIZE.RBW_BYTE:
-        case eREG_SIZE.BYTE:
-          t = (uint) SR.Get_byte(this.Address);
-          break;
-        case eREG_SIZE.RBW_WORD:
-        case eREG_SIZE.WORD:
-          t = (uint) SR.Get_ushort(this.Address);
-          break;
-        case eREG_SIZE.RBW_LONG:
-        case eREG_SIZE.LONG:
-          t = (uint) SR.Get_uint(this.Address);
-          break;
-        default:
-          t = 0;
-          break;
+        switch(Size)
+        {
+          case eREG_SIZE.RBW_BYTE:
+          case eREG_SIZE.BYTE:
+            t = (uint) SR.Get_byte(this.Address);
+            break;
+          case eREG_SIZE.RBW_WORD:
+          case eREG_SIZE.WORD:
+            t = (uint) SR.Get_ushort(this.Address);
+            break;
+          case eREG_SIZE.RBW_LONG:
+          case eREG_SIZE.LONG:
+            t = (uint) SR.Get_uint(this.Address);
+            break;
+          default:
+            t = 0;
+            break;
+        }
+
+        // Masks the field first and then shifts it down, so the value returned starts at bit 0.
+        t &= this.Mask;
+        this.Value = (uint)(t >>this.Shift);
       }
-
-      // Masks the field first and then shifts it down, so the value returned starts at bit 0.
-      t &= this.Mask;
-      this.Value = (uint)(t >>this.Shift);
-
-      if(waitMutex != null)
-        waitMutex.Set();
+      finally
+      {
+        if(waitMutex != null)
+          waitMutex.Set();
+      }
 
       return this.Value;
     }
@@ -89,55 +94,60 @@ namespace nsNorriRix.nsHardware.SupportHW
       // Plain sizes write V unmasked and unshifted; only the RBW sizes shift V into the mask and
       // keep the other bits.
       this.Value = V & uint.MaxValue;
-      switch(Size)
+      try
       {
-        case eREG_SIZE.BYTE:
-          SR.Set_byte(this.Address,(byte)(V & 0xFF));
-          break;
-        case eREG_SIZE.RBW_BYTE:
+        switch(Size)
         {
-          // Read-modify-write: clears the field, merges in the new bits, then writes the register
-          // back.
-          uint t = SR.Get_byte(this.Address);
-          t &= ~this.Mask;
+          case eREG_SIZE.BYTE:
+            SR.Set_byte(this.Address,(byte)(V & 0xFF));
+            break;
+          case eREG_SIZE.RBW_BYTE:
+          {
+            // Read-modify-write: clears the field, merges in the new bits, then writes the register
+            // back.
+            uint t = SR.Get_byte(this.Address);
+            t &= ~this.Mask;
 
-          t |= (V << this.Shift) & this.Mask;
+            t |= (V << this.Shift) & this.Mask;
 
-          SR.Set_byte(this.Address,(byte)t);
-          break;
+            SR.Set_byte(this.Address,(byte)t);
+            break;
+          }
+          case eREG_SIZE.WORD:
+            SR.Set_ushort(this.Address,(ushort)(V & 0xFFFF));
+            break;
+          case eREG_SIZE.RBW_WORD:
+          {
+            uint t = SR.Get_ushort(this.Address);
+            t &= ~this.Mask;
+
+            t |=(V << this.Shift) & this.Mask;
+
+            SR.Set_ushort(this.Address,(ushort)t);
+            break;
+          }
+          case eREG_SIZE.LONG:
+            SR.Set_uint(this.Address,V);
+            break;
+          case eREG_SIZE.RBW_LONG:
+          {
+            uint t = SR.Get_uint(this.Address);
+            t &= ~this.Mask;
+
+            t |=(V << this.Shift) & this.Mask;
+
+            SR.Set_uint(this.Address,t);
+            break;
+          }
+          default:
+            break;
         }
-        case eREG_SIZE.WORD:
-          SR.Set_ushort(this.Address,(ushort)(V & 0xFFFF));
-          break;
-        case eREG_SIZE.RBW_WORD:
-        {
-          uint t = SR.Get_ushort(this.Address);
-          t &= ~this.Mask;
-
-          t |=(V << this.Shift) & this.Mask;
-
-          SR.Set_ushort(this.Address,(ushort)t);
-          break;
-        }
-        case eREG_SIZE.LONG:
-          SR.Set_uint(this.Address,V);
-          break;
-        case eREG_SIZE.RBW_LONG:
-        {
-          uint t = SR.Get_uint(this.Address);
-          t &= ~this.Mask;
-
-          t |=(V << this.Shift) & this.Mask;
-
-          SR.Set_uint(this.Address,t);
-          break;
-        }
-        default:
-          break;
       }
-
-      if(waitMutex != null)
-        waitMutex.Set();
+      finally
+      {
+        if(waitMutex != null)
+          waitMutex.Set();
+      }
     }
 
     #endregion
