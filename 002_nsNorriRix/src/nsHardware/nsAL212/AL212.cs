@@ -2102,6 +2102,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 
 		public virtual void CollectRawData(byte[] data, int Amount)
 		{
+			bool locked = false;
 			try
 			{
 				// Synchronize with the watchdog routines
@@ -2109,6 +2110,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 				{
 					throw new System.ApplicationException("Timeout Waiting for registerMutex");
 				}
+				locked = true;
 
 				this.hardware.FPGA.DoDMATransferWithSize(data, Amount)	;	// May take a while
 
@@ -2122,7 +2124,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 			catch
 			{
 				// Synchronize with the watchdog routines
-				if (this.hardware.FPGA.registerMutex != null)
+				if (locked && this.hardware.FPGA.registerMutex != null)
 				{
 					this.hardware.FPGA.registerMutex.Set();
 				}
