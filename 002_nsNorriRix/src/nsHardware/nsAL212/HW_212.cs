@@ -301,7 +301,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 			PrevGsave = InitialGain;
 			for(int cnt=0;cnt < Gains.Length;cnt++)
 			{
-				NewGains[cnt] = (short)((Gains[cnt]-PrevGsave)*TGCLogAtten + PrevGsave + 0.5);
+				NewGains[cnt] = (short)Math.Max((double)Min, Math.Min((double)Max, (Gains[cnt]-PrevGsave)*TGCLogAtten + PrevGsave + 0.5));
 				if (NewGains[cnt] > Max)
 				{
 					NewGains[cnt] = Max;
