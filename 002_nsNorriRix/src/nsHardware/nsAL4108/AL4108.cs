@@ -234,7 +234,7 @@ namespace nsNorriRix.nsHardware.nsAL4108 {
                 // Revision 0 maps -8070..+8070 mV across the 12-bit DAC with inverted sign. Later
                 // revisions use 3 mV per count upward from the 2048 midpoint. Both results are
                 // clamped to 0..4095.
-                bnc = 2048 - (int)(4096 * ((double)mV / 8070.0));
+                bnc = 2048 - (int)(2048 * ((double)mV / 8070.0));
             } else {
 
 
