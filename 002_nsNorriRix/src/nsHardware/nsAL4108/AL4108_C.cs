@@ -7,7 +7,7 @@ namespace nsNorriRix.nsHardware.nsAL4108
         public HW_4108_C AL4108_C_hardware;
 
         /// <summary>
-        /// LoadRBF is not passed on: the base always receives true.
+        /// Uses board 0 and loads the RBF image.
         /// </summary>
         public AL4108_C() : this(0, true)
         {
@@ -18,7 +18,7 @@ namespace nsNorriRix.nsHardware.nsAL4108
         }
 
         public AL4108_C(long BoardNumber, bool LoadRBF)
-            : base(BoardNumber, true)
+            : base(BoardNumber, LoadRBF)
         {
         }
 
