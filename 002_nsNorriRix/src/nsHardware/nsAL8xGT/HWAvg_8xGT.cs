@@ -91,10 +91,10 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                 if (ap.Processing.Enable && ap.isExtendedFormat)
                 {
                     // In extended format, the 12 bytes after the marker are copied from the first
-                    // input record's offsets, not from the averaged group.
+                    // input record of the averaged group, not averaged over it.
                     for (int i = 0; i < 12; i++)
                     {
-                        outp[resultTOF + i] = inp[resultTOF + i];
+                        outp[resultTOF + i] = inp[(ap.isDMAWaveformLength + ap.isDMAResultSize) * avgIndex * ap.NumberOfResultsToHWAverage + ap.isDMAWaveformLength + 4 + i];
                     }
                 }
                 #endregion Extended FSF Data Welcome Markers
@@ -265,7 +265,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                             case eReference.FSF4:
                                     if (hpf[3].FollowerCrossingFound || hpf[3].FollowerReference > 0)
                                     {
-                                        start = hpf[1].TOF + hpd[x].Start - ps.NegativeOffsetDelay;
+                                        start = hpf[3].TOF + hpd[x].Start - ps.NegativeOffsetDelay;
                                     }
                                     else
                                     {
