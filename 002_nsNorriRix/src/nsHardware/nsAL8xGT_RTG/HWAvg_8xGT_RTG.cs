@@ -94,7 +94,7 @@ namespace nsNorriRix.nsHardware.nsAL8xGT_RTG
                             res.PosPeak = val;
                             res.TPP = j;
                             res.APF = true;
-                            if (res.PPA > res.APA)
+                            if (res.PPA > Math.Abs(res.APA))
                             {
                                 res.APA = res.PPA;
                                 res.TOFAP = res.TPP;
