@@ -298,9 +298,10 @@ namespace nsNorriRix.nsAPI {
         else {
           if (pd.Reference == r) {
             if (pd.EndingOffset + 2 < start) {
-              start -= pd.EndingOffset;
-              if (gates < pd.Gates.Length)
+              if (gates < pd.Gates.Length) {
+                start -= pd.EndingOffset;
                 return pd;
+              }
             }
           }
         }
@@ -578,9 +579,9 @@ namespace nsNorriRix.nsAPI {
     /// numavgs results are taken per trigger.
     /// </summary>
     public AcqResult[] CollectAcquisition(AcqParams_AL1G ap, int NumTriggers) {
+      if (Collecting)
+        throw new exAPI("Already Collecting, Can't start another collection.");
       try {
-        if (Collecting)
-          throw new exAPI("Already Collecting, Can't start another collection.");
         Collecting = true;
         m_AP = ap;
         SWGateTree = m_AP.GateTree;

@@ -354,11 +354,10 @@ namespace nsNorriRix.nsAPI
         /// <returns>The results of the collection (a result per trigger)</returns>
         public AcqResult[] CollectAcquisition(AcqParams_AL4108 ap, int NumTriggers)
         {
+            if (Collecting)
+                throw new exAPI("Already Collecting, Can't start another collection.");
             try
             {
-                if (Collecting)
-                    throw new exAPI("Already Collecting, Can't start another collection.");
-
                 // This guards against re-entry. It is cleared on success and in both catch paths.
                 Collecting = true;                                          //Flag for the API
 
@@ -871,14 +870,14 @@ namespace nsNorriRix.nsAPI
                 }
                 else if (tPD.Reference == tRef && (tPD.EndingOffset + 2) < start)    // If Reference same and FitGate is after last gate.
                 {
-                    // start is passed by ref. On a match it becomes relative to the end of the
-                    // detector's last gate, and the caller stores that value as the gate offset.
-                    // If the detector is then full, the loop goes on with the already reduced
-                    // start.
-                    start = start - tPD.EndingOffset;
-                        
+                    // start is passed by ref. When the detector has room it becomes relative to
+                    // the end of the detector's last gate, and the caller stores that value as the
+                    // gate offset. A full detector leaves start as it is for the next one.
                     if (PDNumGates < tPD.Gates.Length)
+                    {
+                        start = start - tPD.EndingOffset;
                         return tPD;
+                    }
                 }
             }
             // This is reached when every detector is either in use with another reference,

@@ -286,14 +286,14 @@ namespace nsNorriRix.nsAPI
         /// <returns>array of AcqResults, NumTriggers long, ordered by time, first result is earliest in time</returns>
 		public AcqResult[] CollectAcquisition(AcqParams_AL8xGT ap, int NumTriggers)
         {
+		    // Collecting is a plain flag, so this guards against re-entry but not against
+		    // concurrent calls from other threads.
+		    if (Collecting) 
+		    {
+		        throw new exAPI("Already Collecting, Can't start another collection.");
+		    }
 		    try
 		    {
-		        // Collecting is a plain flag, so this guards against re-entry but not against
-		        // concurrent calls from other threads.
-		        if (Collecting) 
-		        {
-		            throw new exAPI("Already Collecting, Can't start another collection.");
-		        }
 		        Collecting = true;
 
 		        m_AP = ap;

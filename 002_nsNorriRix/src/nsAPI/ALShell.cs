@@ -315,15 +315,12 @@ namespace nsNorriRix.nsAPI
         
         public AcqResult[] CollectAcquisition(AcqParams_ALShell ap, int NumTriggers)
         {
+            if (Collecting)
+            {
+                throw new exAPI("Already Collecting, Can't start another collection.");
+            }
             try
             {
-                // This guard runs inside the try, so the catch below clears Collecting even on
-                // this path. A rejected second call therefore also ends the running collection's
-                // flag.
-                if (Collecting)
-                {
-                    throw new exAPI("Already Collecting, Can't start another collection.");
-                }
                 Collecting = true;
                 m_AP = ap;
                 SWGateTree = m_AP.GateTree;
@@ -963,8 +960,7 @@ namespace nsNorriRix.nsAPI
         /// This returns the first detector that is unused, or that already serves the same
         /// reference, ends at least 2 samples before start, and has a free gate slot. start is
         /// reduced by that detector's EndingOffset, so it becomes relative to it. A detector that
-        /// matches but is full still shifts start before the search moves on. Throws when none
-        /// fits.
+        /// matches but is full leaves start as it is. Throws when none fits.
         /// </summary>
         private nsHardware.PeakDetectorSetup GetAvailablePeakDetector(ref int start,
             byte reference)
@@ -1007,9 +1003,9 @@ namespace nsNorriRix.nsAPI
                 else if (r.Reference == fsfId &&
                         r.EndingOffset + 2 < start)
                 {
-                    start -= r.EndingOffset;
                     if (num < r.Gates.Length)
                     {
+                        start -= r.EndingOffset;
                         return r;
                     }
                 }
@@ -1174,6 +1170,10 @@ namespace nsNorriRix.nsAPI
                     {
                         throw new exAPI("Can't set up peak detectors");
                     }
+                }
+                catch (exAPI)
+                {
+                    throw;
                 }
                 catch
                 {
