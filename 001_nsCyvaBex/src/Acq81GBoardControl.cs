@@ -99,6 +99,7 @@ namespace nsCyvaBex
 		{
 			// Cleared first so the status loop exits at its next check even when not disposing.
 			collectStatus = false;
+			CollectFreeRunning = false;
 			if( disposing )
 			{
 				if(StatusThread != null) 

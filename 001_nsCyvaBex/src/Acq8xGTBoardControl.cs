@@ -270,6 +270,7 @@ namespace nsCyvaBex
             // Cleared before the abort so the status loop also ends on its own if the abort lands
             // between checks.
             collectStatus = false;
+            CollectFreeRunning = false;
             if (disposing) {
                 if (StatusThread != null) {
                     try {

@@ -111,6 +111,7 @@ namespace nsCyvaBex
 		protected override void Dispose( bool disposing )
 		{
 			collectStatus = false;
+			CollectFreeRunning = false;
 			if( disposing )
 			{
 				if(StatusThread != null)

@@ -68,6 +68,7 @@ namespace nsCyvaBex
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			CollectFreeRunning = false;
 			if( disposing )
 			{
 				// The status thread polls the board, so it is aborted before the components are
