@@ -161,10 +161,9 @@ namespace nsNorriRix.nsHardware.SupportHW
 			if (State[chan]==eDACState.PoweredDown)
 				throw new exDACPoweredDown();
 
-			// An unchanged value writes nothing. Value starts at 0 and is not cleared on power
-			// cycles, so SetDAC(chan, 0) on a channel never written sends no data and leaves it
-			// Uninitlized; reads then still throw.
-			if (Value[chan]!=data)
+			// An unchanged value writes nothing once the channel is Ready. An Uninitlized channel
+			// is always written, also after a power cycle and for SetDAC(chan, 0).
+			if (Value[chan]!=data || State[chan]==eDACState.Uninitlized)
 			{
 				Value[chan]=data;
 				while (RegDac.Busy);

@@ -90,9 +90,9 @@ namespace nsNorriRix.nsHardware.SupportHW
                 throw (new exDACPoweredDown());
 
             // A value equal to the cached one skips the bus write but still marks the channel
-            // Ready. Before the first write the cache holds 0, so setting 0 never reaches the
-            // device.
-            if (Value[chan] != data)
+            // Ready. An Uninitlized channel is always written, also after a power cycle and for
+            // a first value of 0.
+            if (Value[chan] != data || State[chan] == eDACState.Uninitlized)
             {
                 i2c.Data = (Byte)(addr);
                 if (i2c.send_cmd(8) == false) // send address with W
