@@ -574,7 +574,10 @@ namespace nsNorriRix.nsHardware.SupportHW
                 Read += (UInt32)(pBuff[i + 1]) << 24;
                 Read += (UInt32)(pBuff[i + 2]);
                 Read += (UInt32)((pBuff[i + 3]) << 8);
-                PlxSerialEepromWriteByOffset(Handle, i, Read);
+                if (PlxSerialEepromWriteByOffset(Handle, i, Read) != RETURN_CODE.ApiSuccess)
+                {
+                    throw new exPLXEEPROM("EEPROM write failed.");
+                }
             }
         }
 

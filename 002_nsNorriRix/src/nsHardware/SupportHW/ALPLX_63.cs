@@ -655,11 +655,13 @@ namespace nsNorriRix.nsHardware.SupportHW
 				RETURN_CODE_63 ret=PlxPci_DmaTransferUserBuffer(ref Device, (sbyte)0, &p, timeout);
 				if (ret != RETURN_CODE_63.ApiSuccess)
 				{
-					timeout = 0;
+					DmaControl(0, eDMA_COMMAND.DmaAbort);
+					DmaClose(0);
+					throw new exIDMA(String.Format("DMA Error {0}", ConvertReturnCode(ret)));
 				}
 
-				// Success is judged by the channel status being ApiDmaDone, not by the transfer's
-				// own return code. The status is read before the channel is closed.
+				// A failed transfer throws above. Success then needs the channel status to be
+				// ApiDmaDone, read before the channel is closed.
 				RETURN_CODE DMAStatus=DmaStatus(0);
 				DmaClose(0);
 				if (DMAStatus != RETURN_CODE.ApiDmaDone)
@@ -694,7 +696,13 @@ namespace nsNorriRix.nsHardware.SupportHW
 
 				p.Direction = ePLX_DMA_DIR.PLX_DMA_LOC_TO_PCI;
 				UInt64 timeout = 1000; // 1 second timeout
-				PlxPci_DmaTransferUserBuffer(ref Device, (sbyte)0, &p, timeout);
+				RETURN_CODE_63 ret = PlxPci_DmaTransferUserBuffer(ref Device, (sbyte)0, &p, timeout);
+				if (ret != RETURN_CODE_63.ApiSuccess)
+				{
+					DmaControl(0, eDMA_COMMAND.DmaAbort);
+					DmaClose(0);
+					throw new exIDMA(String.Format("DMA Error {0}", ConvertReturnCode(ret)));
+				}
 
 				RETURN_CODE DMAStatus = DmaStatus(0);
 				 DmaClose(0);
@@ -776,7 +784,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 				temp += (((UInt32)(UInt32)pBuff[i + 1]) << 24);
 				temp += ((UInt32)pBuff[i + 2]);
 				temp += (((UInt32)(UInt32)pBuff[i + 3]) << 8);
-				PlxPci_EepromWriteByOffset(ref Device, i, temp);
+				if (PlxPci_EepromWriteByOffset(ref Device, i, temp) != RETURN_CODE_63.ApiSuccess)
+				{
+					throw new exPLXEEPROM("EEPROM write failed.");
+				}
 			}
 		}
 

@@ -583,17 +583,19 @@ namespace nsNorriRix.nsHardware.SupportHW
                 if(sizeof(byte*) == 8)
                     DMAParams.UserVa = (ulong)pBuffer;
                 DMAParams.Direction = (byte)ePLX_DMA_DIR.PLX_DMA_LOC_TO_PCI;
-                // The timeout passed to the driver is 1000. The outcome is judged afterwards by
-                // DmaStatus, not by this call's return code.
+                // The timeout passed to the driver is 1000. A failed call aborts and closes the
+                // channel and throws; otherwise the outcome is judged afterwards by DmaStatus.
                 ulong uTimeout = 1000;
 
                 RETURN_CODE_71 Code = new RETURN_CODE_71();
-#pragma warning disable 219
                 Code = PlxPci_DmaTransferUserBuffer(ref Device, 0, &DMAParams, 
                                                     uTimeout);
-#pragma warning restore 219
                 if (Code != RETURN_CODE_71.ApiSuccess)
-                    uTimeout = 0;
+                {
+                    DmaControl(0, eDMA_COMMAND.DmaAbort);
+                    DmaClose(0);
+                    throw new exIDMA(String.Format("DMA Error {0}", ConvertReturnCode(Code)));
+                }
             }
 
             RETURN_CODE Code2;
@@ -629,9 +631,13 @@ namespace nsNorriRix.nsHardware.SupportHW
                 DMAParams.Direction = (byte)ePLX_DMA_DIR.PLX_DMA_LOC_TO_PCI;
                 ulong uTimeout = 1000;
 
-#pragma warning disable 219
                 RETURN_CODE_71 Code = PlxPci_DmaTransferUserBuffer(ref Device, 0, &DMAParams, uTimeout);
-#pragma warning restore 219
+                if (Code != RETURN_CODE_71.ApiSuccess)
+                {
+                    DmaControl(0, eDMA_COMMAND.DmaAbort);
+                    DmaClose(0);
+                    throw new exIDMA(String.Format("DMA Error {0}", ConvertReturnCode(Code)));
+                }
             }
 
             RETURN_CODE Code2;
@@ -719,7 +725,10 @@ namespace nsNorriRix.nsHardware.SupportHW
                 tmp += pBuff[offset+2];
                 tmp += (uint)pBuff[offset+3] << 8;
 			
-                PlxPci_EepromWriteByOffset(ref Device, offset, tmp);
+                if (PlxPci_EepromWriteByOffset(ref Device, offset, tmp) != RETURN_CODE_71.ApiSuccess)
+                {
+                    throw new exPLXEEPROM("EEPROM write failed.");
+                }
             }
         }
 

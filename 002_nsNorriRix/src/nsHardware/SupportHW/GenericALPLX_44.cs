@@ -202,7 +202,8 @@ namespace nsNorriRix.nsHardware.SupportHW
                 // the array.
                 for (Int16 i = 0; i < size; i += 4)
                 {
-                    PlxSerialEepromReadByOffset(Handle, i, &Buffer);
+                    if (PlxSerialEepromReadByOffset(Handle, i, &Buffer) != RETURN_CODE.ApiSuccess)
+                        throw new exPLXEEPROM("EEPROM read failed in SerialRead.");
                     pBuff[i] = (byte)((Buffer & 0x00FF0000) >> 16);
                     pBuff[i + 1] = (byte)((Buffer & 0xFF000000) >> 24);
                     pBuff[i + 2] = (byte)((Buffer & 0x000000FF));
@@ -223,7 +224,8 @@ namespace nsNorriRix.nsHardware.SupportHW
                     Buffer += ((uint)pBuff[i + 1] << 24);
                     Buffer += pBuff[i + 2];
                     Buffer += ((uint)pBuff[i + 3] << 8);                          
-                    PlxSerialEepromWriteByOffset(Handle, i, Buffer);
+                    if (PlxSerialEepromWriteByOffset(Handle, i, Buffer) != RETURN_CODE.ApiSuccess)
+                        throw new exPLXEEPROM("EEPROM write failed in SerialWrite.");
                 }
             }
         }

@@ -325,7 +325,8 @@ namespace nsNorriRix.nsHardware.SupportHW
 			UInt32 data = 0;
 			for(Int16 addr = 0; addr < size; addr += 4)
 			{
-				PlxPci_EepromReadByOffset(ref Device, addr, (UIntPtr)(void*)(&data));
+				if(PlxPci_EepromReadByOffset(ref Device, addr, (UIntPtr)(void*)(&data)) != RETURN_CODE_52.ApiSuccess)
+					throw new exPLXEEPROM("EEPROM read failed in SerialRead.");
 				pBuff[addr]   = (byte)((data & 0x00ff0000)>>16);
 				pBuff[addr+1] = (byte)((data & 0xff000000)>>24);
 				pBuff[addr+2] = (byte)((data & 0x000000ff));

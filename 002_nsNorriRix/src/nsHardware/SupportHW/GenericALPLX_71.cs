@@ -455,7 +455,8 @@ namespace nsNorriRix.nsHardware.SupportHW
                 temp += ((UInt32)pBuff[i + 1] << 24);
                 temp += (UInt32)pBuff[i + 2];
                 temp += ((UInt32)pBuff[i + 3] << 8);
-                PlxPci_EepromWriteByOffset(ref Device, i, temp);
+                if (PlxPci_EepromWriteByOffset(ref Device, i, temp) != RETURN_CODE_71.ApiSuccess)
+                    throw new exPLXEEPROM("EEPROM write failed in SerialWrite.");
             }
         }
 
