@@ -240,6 +240,35 @@ namespace nsTests
       }
     }
 
+    /// <summary>
+    /// The FFT window's Y cursors read more volts on the upper row, its 3 dB mark waits for a
+    /// waveform, and a copy read from its XML redraws when a gate of the loaded tree is edited.
+    /// </summary>
+    [Fact]
+    public void FFT_CursorsReadUpwardAndTheLoadedGateTreeRedraws()
+    {
+      ALFFTScopeControl2 fft = new ALFFTScopeControl2();
+      using (Form f = Host(fft, 800, 400))
+      {
+        fft.Set3dB();
+        fft.YMeasurementCursorTop = 50;
+        fft.YMeasurementCursorBottom = 300;
+        Assert.True(fft.YMeasurementCursorStartVoltage > fft.YMeasurementCursorEndVoltage);
+        Assert.True(fft.YMeasurementCursorVoltageSpan > 0);
+
+        fft.GateTree.AddGate(new ALGateSettings(0.000012m, 0.000002m, 0.3m, false, ALPeakMode.Absolute, 0), "G1", ALGateTree.AbsoluteGateName, Color.Green);
+        ALFFTScopeControl2 copy = new ALFFTScopeControl2();
+        copy.FromXML(fft.ToXML());
+        using (Form g = Host(copy, 800, 400))
+        {
+          int invalidated = 0;
+          copy.Invalidated += delegate { invalidated++; };
+          copy.GateTree.GetGate("G1").LengthInSeconds = 0.000003m;
+          Assert.NotEqual(0, invalidated);
+        }
+      }
+    }
+
     /// <summary>Samples 0 to 599 at the first frequency, 600 to 999 at the second.</summary>
     static ALWaveform Tones(double hz1, double hz2)
     {
@@ -273,8 +302,13 @@ namespace nsTests
       Assert.False(c2.CollectionSettings.CollectNegativeTOF);
       Assert.Equal(Color.Blue.ToArgb(), c2.GateColor.ToArgb());
 
-      // Removing a gate removes the gates that follow it.
+      // Removing a gate removes the gates that follow it, and the selection when it was one of
+      // them; text that is not a gate tree leaves the tree as it was.
+      Assert.Equal("G2", t.SelectedGateName);
       t.RemoveGate("G1");
+      Assert.Equal(new[] { "Absolute" }, t.GetAllGateNames());
+      Assert.Null(t.SelectedGate);
+      Assert.ThrowsAny<Exception>(() => t.FromXML("<ALGateTree><ALGate"));
       Assert.Equal(new[] { "Absolute" }, t.GetAllGateNames());
     }
 
@@ -340,6 +374,14 @@ namespace nsTests
       // (0.2 - 0.1) / 0.02 = 5 entries of channel 1's 500 mV range, then its profile.
       Assert.Equal(Expected(0.1m, 500m, t1, g1), Gains(c1));
       Assert.Empty(((ChanParams_AL4108)acq.AcqParams.ChanParams[2]).TGC.GainProfile);
+
+      // Channel 2 already has channel 1's 500 mV range, so picking it changes no range; it is
+      // still padded with its own range.
+      ChanParams_AL4108 c2 = (ChanParams_AL4108)acq.AcqParams.ChanParams[2];
+      c2.InputRange = new Voltage(0.5);
+      decimal[] t2 = { 0.3m, 0.4m }, g2 = { 200, 400 };
+      Profile(acq, channel, forms, 2, 2, t2, g2);
+      Assert.Equal(Expected(0.1m, 500m, t2, g2), Gains(c2));
       acq.Dispose();
     }
 

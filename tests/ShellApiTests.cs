@@ -356,7 +356,9 @@ namespace nsTests
             s.StartCollection(ap, 0);
             try
             {
-              Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => s.CollectAcquisition(ap, 1)).Message);
+              // A refused call leaves the running collection's flag set, so a second is refused too.
+              for (int i = 0; i < 2; i++)
+                Assert.Contains("Already Collecting", Assert.Throws<exAPI>(() => s.CollectAcquisition(ap, 1)).Message);
             }
             finally { s.StopCollection(); }
             break;
