@@ -8,7 +8,7 @@ using Xunit;
 namespace nsTests
 {
   /// <summary>
-  /// Job 1 (list the boards): ALDriver -> PCIBus -> ALPLX_* -> the bridge stand-in (stubs/), whose
+  /// Listing the boards: ALDriver -> PCIBus -> ALPLX_* -> the bridge stand-in (stubs/), whose
   /// devices come from the settings file named by PLXSTUB_DEVICES; then the rules the listing rests on.
   /// </summary>
   [Collection("PCI bridge stand-in")]

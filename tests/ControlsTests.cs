@@ -10,7 +10,7 @@ using nsNorriRix.nsAPI;
 namespace nsTests
 {
   /// <summary>
-  /// Jobs 8 to 11 through the controls: the scope (ALScopeControl2), its FFT view
+  /// Through the controls: the scope (ALScopeControl2), its FFT view
   /// (ALFFTScopeControl2), the gate tree (ALGateTree) and the 4108 TGC profile
   /// (TGC4108ProfileForm into AL4108AcqControl's channel parameters).
   /// </summary>

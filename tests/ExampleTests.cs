@@ -11,7 +11,7 @@ using Xunit;
 namespace nsTests
 {
   /// <summary>
-  /// Jobs 7, 12 and 13 through the example host: its form, given its two software boards by
+  /// Through the example host: its form, given its two software boards by
   /// AcqMultiControl.Init (the controls' settings file ships with UseShell=2), and its buttons.
   /// </summary>
   public class ExampleTests

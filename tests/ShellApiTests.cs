@@ -6,7 +6,7 @@ using Xunit;
 namespace nsTests
 {
   /// <summary>
-  /// Jobs 2-4 on the software board through nsAPI.ALShell. Every capture is a noiseless sine burst
+  /// The software board through nsAPI.ALShell. Every capture is a noiseless sine burst
   /// whose numbers follow from the generator's parameters: 800 mV into a 1 V input range is a crest
   /// of 800/1000 * 127.5 = 102 counts; 12.5 MHz sampled at 100 MHz is a period of 8 samples, so
   /// crests lie at samples 2 + 8k, troughs at 6 + 8k, zeros at 4k; a burst of 20 cycles ends at
@@ -72,7 +72,7 @@ namespace nsTests
     }
 
     [Fact]
-    public void Job2_OpenedShellReportsItsIdentityCapabilitiesAndDiagnostics()
+    public void OpenedShellReportsItsIdentityCapabilitiesAndDiagnostics()
     {
       var s = new ALShell(3, 1);
       try
@@ -93,7 +93,7 @@ namespace nsTests
     }
 
     [Fact]
-    public void Job3_SineBurstIsCapturedAndItsGatePeakIsWhereTheGeneratorPutsIt()
+    public void SineBurstIsCapturedAndItsGatePeakIsWhereTheGeneratorPutsIt()
     {
       var s = new ALShell(0, 1);
       try
@@ -114,7 +114,7 @@ namespace nsTests
     }
 
     [Fact]
-    public void Job3_FreeRunInSoftwareTriggerModeCollectsRepeatedly()
+    public void FreeRunInSoftwareTriggerModeCollectsRepeatedly()
     {
       var s = new ALShell(0, 1);
       try
@@ -139,7 +139,7 @@ namespace nsTests
     }
 
     [Fact]
-    public void Job3_ManualFreeRunReadsOnlyTriggersThatWereIssued()
+    public void ManualFreeRunReadsOnlyTriggersThatWereIssued()
     {
       var s = new ALShell(0, 1);
       try
@@ -177,7 +177,7 @@ namespace nsTests
     [Theory]
     [InlineData(0.3, true)]
     [InlineData(0.9, false)]
-    public void Job4_FollowerGateIsMeasuredFromItsParentsCrossing(double followerThreshold, bool crossing)
+    public void FollowerGateIsMeasuredFromItsParentsCrossing(double followerThreshold, bool crossing)
     {
       var s = new ALShell(0, 1);
       try
@@ -208,7 +208,7 @@ namespace nsTests
     [InlineData(0.25, true, 105)]
     [InlineData(0.75, true, 106)]
     [InlineData(0.9, false, 0)]
-    public void Job4_ThresholdCrossingIsTheFirstSampleAboveThresholdNotThePeak(double threshold, bool found, int crossing)
+    public void ThresholdCrossingIsTheFirstSampleAboveThresholdNotThePeak(double threshold, bool found, int crossing)
     {
       var s = new ALShell(0, 1);
       try
@@ -226,7 +226,7 @@ namespace nsTests
     }
 
     [Fact]
-    public void Job4_AveragingReturnsOneResultPerTriggerUnlessDisabled()
+    public void AveragingReturnsOneResultPerTriggerUnlessDisabled()
     {
       var s = new ALShell(0, 1);
       try
@@ -252,7 +252,7 @@ namespace nsTests
     [Theory]
     [InlineData(1)]
     [InlineData(2)]
-    public void Job4_FreeRunFullDownloadsLineUpWithTheWaveformWindow(int resultsToAverage)
+    public void FreeRunFullDownloadsLineUpWithTheWaveformWindow(int resultsToAverage)
     {
       var s = new ALShell(0, 1);
       try
@@ -280,7 +280,7 @@ namespace nsTests
     // Every third trigger is a full download. Read in twos, trigger 3 lands in the first slot,
     // which held a window-sized capture, and trigger 5, window-sized, in the same slot after it.
     [Fact]
-    public void Job4_FullDownloadsAndWindowCapturesShareTheFreeRunSlots()
+    public void FullDownloadsAndWindowCapturesShareTheFreeRunSlots()
     {
       var s = new ALShell(0, 1);
       try
@@ -310,7 +310,7 @@ namespace nsTests
     // {0.5, 0.5} averages each sample with the one before: around the crest at 106 that gives
     // round((72 + 102) / 2) = 87 at 106 and 107, and the first of them is the peak.
     [Fact]
-    public void Job4_FirFilterIsAppliedToTheCapturedWaveformBeforePeakDetection()
+    public void FirFilterIsAppliedToTheCapturedWaveformBeforePeakDetection()
     {
       var s = new ALShell(0, 1);
       try
@@ -335,7 +335,7 @@ namespace nsTests
     [InlineData("already collecting")]
     [InlineData("full downloads over 254")]
     [InlineData("three channels")]
-    public void Job3_InvalidParametersAreRejected(string fault)
+    public void InvalidParametersAreRejected(string fault)
     {
       var s = new ALShell(0, fault == "three channels" ? 3 : 1);
       try

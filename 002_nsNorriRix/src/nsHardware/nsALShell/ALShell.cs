@@ -447,7 +447,7 @@ namespace nsNorriRix.nsHardware.nsALShell
 			else  
 				temp2 = temp / InterpolationFactor * SampleRateDivisor;
 
-			// CASE 35055, added extra downloaded data to forward sample rates.
+			// Added extra downloaded data to forward sample rates.
 			temp2 = temp2 - Constants.IntOffset_AR (InterpolationFactor);					// convert FPGA Start to SW coordinates
 
 			// Start of Interpolation Routines Replacing om_utils - samplePointsToHWSimpleSW 
@@ -533,7 +533,7 @@ namespace nsNorriRix.nsHardware.nsALShell
 				if (isALen_AD < 4) isALen_AD = 4;
 			}
 
-			// CASE 35055, added extra downloaded data to forward sample rates.
+			// Added extra downloaded data to forward sample rates.
 			int FPGABusCycleTime;
 			if (highSpeed)
 				FPGABusCycleTime = 128;	// Gen rate?
