@@ -81,30 +81,30 @@ namespace nsNorriRix.nsHardware.SupportHW
             if (inAutomaticMode && !ignoreAutomatic)
                 throw new ApplicationException("Can't touch the TDC Registers while in Automatic Mode");
 
-            int baileronx = 0;
+            int loopCount = 0;
             int timeout = 50000;                                                    // Standard Timeout
 
             // Set the timer for 0.5s
             timer.Set(0x7A120);
 
-            bool Timedout = false;
-            while (!Timedout)
+            bool ready = false;
+            while (!ready)
             {
                 // timeout if waiting to long
                 if ((int)timer.Get() <= -1) break;
-                if (baileronx >= timeout) break;
+                if (loopCount >= timeout) break;
 
                 if ((Status & 0x80) == 0)
                 {
-                    Timedout = true;
+                    ready = true;
                     break;
                 }
 
                 // increment timeout
-                baileronx++;
+                loopCount++;
             }
 
-            // Timedout - Throw Exception
+            // Timed out - Throw Exception
             if ((Status & 0x80) == 0x80)
             {
                 throw new ApplicationException("Timeout waiting for TDC");
@@ -117,7 +117,7 @@ namespace nsNorriRix.nsHardware.SupportHW
         /// </summary>
         public bool WaitForInterrupt()
         {
-            int baileronx = 0;
+            int loopCount = 0;
 
             // Set the timer for 0.5s
             timer.Set(0x7A120);
@@ -137,7 +137,7 @@ namespace nsNorriRix.nsHardware.SupportHW
                 }
 
                 // Increment timeout
-                baileronx++;
+                loopCount++;
             }
             return received;
         }

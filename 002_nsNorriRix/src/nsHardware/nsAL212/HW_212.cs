@@ -116,16 +116,16 @@ namespace nsNorriRix.nsHardware.nsAL212
 			// Channel is selected, the loop waits, and the channel is selected and waited on
 			// again; the value is read only after the second wait.
 			FPGA.ADCSEL = (byte)channel;
-			int		saveness;
+			int		loopCount;
 			double	curTest;
 
 			//wait until ready
-			saveness = 0;
+			loopCount = 0;
 			while (FPGA.ADCBUSY == 1) 
 			{
-				saveness++;
+				loopCount++;
 				// Busy-wait is bounded by a loop count, not by elapsed time.
-				if (saveness > 1000000)
+				if (loopCount > 1000000)
 				{
                     throw new exHardware("Timeout Waiting for Test A/D");
                 }
@@ -134,11 +134,11 @@ namespace nsNorriRix.nsHardware.nsAL212
 			FPGA.ADCSEL = (byte)channel;
 			
 			//wait until ready
-			saveness = 0;
+			loopCount = 0;
 			while(FPGA.ADCBUSY == 1) 
 			{
-				saveness++;
-				if (saveness > 1000000)
+				loopCount++;
+				if (loopCount > 1000000)
 				{
                     throw new exHardware("Timeout Waiting for Test A/D");
                 }
@@ -213,7 +213,7 @@ namespace nsNorriRix.nsHardware.nsAL212
 				pll_set(0x100028);
 				pll_set(0x3201);
 
-				int saveness=0;
+				int loopCount=0;
 				int timeoutval=500000;
 				FPGA.TIMER = 500*15000;
 
@@ -221,10 +221,10 @@ namespace nsNorriRix.nsHardware.nsAL212
 
                 // Waits for lock until the status reads 1, the hardware timer runs out, or 500000
                 // polls pass; no error is raised if lock is never seen.
-                while(!bPLLStat && FPGA.TIMER > -1 && saveness < timeoutval)
+                while(!bPLLStat && FPGA.TIMER > -1 && loopCount < timeoutval)
                 {
                     bPLLStat = FPGA.PLLSTATUS == 1;
-                    saveness++;
+                    loopCount++;
                 }
 
 			} 
@@ -255,14 +255,14 @@ namespace nsNorriRix.nsHardware.nsAL212
                     pll_set_max(0x1F09);
                 }
 
-				int saveness=0;
+				int loopCount=0;
 				bool bPLLStat=FPGA.PLLSTATUS == 1;
 				int timeoutval=500000;
 				FPGA.TIMER = 500*15000;
-				while(!bPLLStat && FPGA.TIMER > -1 && saveness < timeoutval) 
+				while(!bPLLStat && FPGA.TIMER > -1 && loopCount < timeoutval) 
 				{
 					bPLLStat = FPGA.PLLSTATUS == 1;
-					saveness++;
+					loopCount++;
 				}
 			}
 		}

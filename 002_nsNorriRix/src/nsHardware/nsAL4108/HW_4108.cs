@@ -170,7 +170,7 @@ namespace nsNorriRix.nsHardware.nsAL4108
 			else
 				pll_set(0x6401);	//Use the external 20 MHz oscillator
 
-			int baileronx=0;
+			int loopCount=0;
 			int timeout = 50000;
 			bool LockComplete = false;
 			//Timer
@@ -180,9 +180,9 @@ namespace nsNorriRix.nsHardware.nsAL4108
 			// other limits still hold.
 			while ((!LockComplete)&&
 				(FPGA.TIMER >-1) &&			//Timer
-				(baileronx < timeout)&&		//While Loop
+				(loopCount < timeout)&&		//While Loop
 				(!(LockComplete = (FPGA.PLLSTATUS==0x1))))
-				baileronx++;
+				loopCount++;
 
 			if (!LockComplete)
 				throw new exPLLLock();
