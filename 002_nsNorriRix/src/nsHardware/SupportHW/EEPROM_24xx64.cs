@@ -111,7 +111,7 @@ namespace nsNorriRix.nsHardware.SupportHW
         private void wait_write_end()
         {
             // check for write end..
-            i2c.Data = 0xA0;
+            i2c.Data = WADDR;
             while (!i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.WR)) ;
             i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.WRSTOP);
         }
@@ -137,7 +137,7 @@ namespace nsNorriRix.nsHardware.SupportHW
             // device again.
             wait_write_end();
 
-            i2c.Data = 0xA0;
+            i2c.Data = WADDR;
             if (!i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.WR))
             {
                 i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.STOP);
@@ -193,7 +193,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 
             // Sets the word address to 0 and then re-addresses in read mode, so the read always
             // starts at byte 0 and runs sequentially.
-            i2c.Data = 0xA0;
+            i2c.Data = WADDR;
             if (!i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.WR))
             {
                 i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.STOP);
@@ -211,7 +211,7 @@ namespace nsNorriRix.nsHardware.SupportHW
                 i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.STOP);
                 throw new nsNorriRix.nsHardware.SupportHW.exEEPROM24xx64("EEPROM Read Failed");
             }
-            i2c.Data = 0xA1;
+            i2c.Data = RADDR;
             if (!i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.WR))
             {
                 i2c.send_cmd(nsNorriRix.nsHardware.SupportHW.II2Ccmds.STOP);

@@ -524,7 +524,7 @@ namespace nsNorriRix.nsHardware.SupportHW
         /// </summary>
         public void SerialSIPEepromWrite(byte[] buffer)
         {
-            PlxPci_PciRegisterWriteFast(ref Device, 0x84, SERIAL_EEPROM_CONTROL_REG);
+            PlxPci_PciRegisterWriteFast(ref Device, PECS_MAININDEX, SERIAL_EEPROM_CONTROL_REG);
             int i;
             int Offset = 2;
             int iSizeCal = buffer[Offset] + (buffer[Offset + 1] << 8);
