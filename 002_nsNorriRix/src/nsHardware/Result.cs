@@ -74,7 +74,7 @@ namespace nsNorriRix.nsHardware
 
 		public void SetData(uint Data)
 		{
-			Found = ((Data & (UInt32)0x80000000) == (UInt32)0x80000000);
+			Found = ((Data & 0x80000000) == 0x80000000);
 			TOF = (int)(Data & (UInt32)0x7FFFFFFF);
 		}
 	}
@@ -128,13 +128,13 @@ namespace nsNorriRix.nsHardware
 		{
 			PPA = (short)(Data[0] >> 16);
 			NPA = (short)(Data[0] & (UInt32)0x0000FFFF);
-			PPF = ((Data[1] & (UInt32)0x80000000) == (UInt32)0x80000000);
+			PPF = ((Data[1] & 0x80000000) == 0x80000000);
 			TOFPP = (int)(Data[1] & (UInt32)0x7FFFFFFF);
-			NPF = ((Data[2] & (UInt32)0x80000000) == (UInt32)0x80000000);
+			NPF = ((Data[2] & 0x80000000) == 0x80000000);
 			TOFNP = (int)(Data[2] & (UInt32)0x7FFFFFFF);
-			REF = ((Data[3] & (UInt32)0x80000000) == (UInt32)0x80000000);
+			REF = ((Data[3] & 0x80000000) == 0x80000000);
 			TOFRE = (int)(Data[3] & (UInt32)0x7FFFFFFF);
-			FEF = ((Data[4] & (UInt32)0x80000000) == (UInt32)0x80000000);
+			FEF = ((Data[4] & 0x80000000) == 0x80000000);
 			TOFFE = (int)(Data[4] & (UInt32)0x7FFFFFFF);
 		}
 	}

@@ -51,16 +51,16 @@ namespace nsNorriRix.nsHardware
         {
             // Word 0 has the gate-ran flag in bit 31 and the absolute peak amplitude in its low 16
             // bits.
-            GateRan = ((Data[Index + 0] & (UInt32)0x80000000) == (UInt32)0x80000000);
+            GateRan = ((Data[Index + 0] & 0x80000000) == 0x80000000);
             APA = (short)(Data[Index + 0] & (UInt32)0x0000FFFF);
-            APF = ((Data[Index + 1] & (UInt32)0x80000000) == (UInt32)0x80000000);
+            APF = ((Data[Index + 1] & 0x80000000) == 0x80000000);
             TOFAP = (int)(Data[Index + 1] & (UInt32)0x7FFFFFFF);
             // Word 2 holds edge C; edge A and edge B follow in words 3 and 4.
-            ECF = ((Data[Index + 2] & (UInt32)0x80000000) == (UInt32)0x80000000);
+            ECF = ((Data[Index + 2] & 0x80000000) == 0x80000000);
             TOFTC = (int)(Data[Index + 2] & (UInt32)0x7FFFFFFF);
-            EAF = ((Data[Index + 3] & (UInt32)0x80000000) == (UInt32)0x80000000);
+            EAF = ((Data[Index + 3] & 0x80000000) == 0x80000000);
             TOFTA = (int)(Data[Index + 3] & (UInt32)0x7FFFFFFF);
-            EBF = ((Data[Index + 4] & (UInt32)0x80000000) == (UInt32)0x80000000);
+            EBF = ((Data[Index + 4] & 0x80000000) == 0x80000000);
             TOFTB = (int)(Data[Index + 4] & (UInt32)0x7FFFFFFF);
         }
 

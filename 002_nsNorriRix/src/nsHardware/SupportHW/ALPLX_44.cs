@@ -258,7 +258,7 @@ namespace nsNorriRix.nsHardware.SupportHW
             }
 
             // Set DMADesc
-            DMADesc = (int)0x60D3;
+            DMADesc = 0x60D3;
         }
 
         /// <summary>

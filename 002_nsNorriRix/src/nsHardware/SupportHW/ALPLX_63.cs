@@ -780,10 +780,10 @@ namespace nsNorriRix.nsHardware.SupportHW
 				// Each 32-bit EEPROM word swaps the 16-bit halves of the byte order. For example,
 				// bytes 11 22 33 44 at offset i are written as 0x22114433. SerialRead undoes
 				// exactly this packing, so the two must change together.
-				temp = (((UInt32)(UInt32)pBuff[i]) << 16);
-				temp += (((UInt32)(UInt32)pBuff[i + 1]) << 24);
+				temp = (((UInt32)pBuff[i]) << 16);
+				temp += (((UInt32)pBuff[i + 1]) << 24);
 				temp += ((UInt32)pBuff[i + 2]);
-				temp += (((UInt32)(UInt32)pBuff[i + 3]) << 8);
+				temp += (((UInt32)pBuff[i + 3]) << 8);
 				if (PlxPci_EepromWriteByOffset(ref Device, i, temp) != RETURN_CODE_63.ApiSuccess)
 				{
 					throw new exPLXEEPROM("EEPROM write failed.");

@@ -821,7 +821,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		unsafe public void BurstOff()
 		{
-			*(byte*)((IntPtr)_FPGAMMaddr + (int)0xf9) &= 0xfe;
+			*(byte*)((IntPtr)_FPGAMMaddr + 0xf9) &= 0xfe;
 			return;
 		}
 
@@ -830,7 +830,7 @@ namespace nsNorriRix.nsHardware.SupportHW
 		/// </summary>
 		unsafe public void BurstOn()
 		{
-			*(byte*)((IntPtr)_FPGAMMaddr + (int)0xf9) |= 0x1;
+			*(byte*)((IntPtr)_FPGAMMaddr + 0xf9) |= 0x1;
 			return;
 		}
 

@@ -44,11 +44,11 @@ namespace nsNorriRix.nsHardware.SupportHW
         /// <summary>
         /// 12-bit range, 0 to 4095.
         /// </summary>
-        public Int32 MaxValue { get { return ((Int32)(0xFFF)); } }
+        public Int32 MaxValue { get { return 0xFFF; } }
 
-        public Int32 MinValue { get { return ((Int32)(0)); } }
+        public Int32 MinValue { get { return 0; } }
 
-        public Int32 Resolution { get { return ((Int32)(4)); } } // 12 bits, 4096 levels, 1/4 mV
+        public Int32 Resolution { get { return 4; } } // 12 bits, 4096 levels, 1/4 mV
 
 
         public void PowerUp()

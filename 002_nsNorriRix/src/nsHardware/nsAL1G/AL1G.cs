@@ -188,7 +188,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 		{
 			get
 			{
-				return hardware.ReadTestAD((int)0+15);	
+				return hardware.ReadTestAD(0+15);	
 			}
 		}
 		public String Diagnostics
@@ -206,7 +206,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 				DString += "Customer #    : "+this.CustomerNumber.ToString()+"\n";
 				DString += "FPGA Version  : "+this.FPGAVersion.ToString("X6")+"\n";
 				DString += "FB Revision   : ";
-				for (int i=(int)0; i<8; i++)
+				for (int i=0; i<8; i++)
 				{
 					DString += String.Format("{0:X2}", hardware.featureMap.Map[i]);
 				}
@@ -237,17 +237,17 @@ namespace nsNorriRix.nsHardware.nsAL1G
 				DString += "\n      Temperature\n";
 				DString += "-----------------------\n";
 				DString += String.Format("Main A/D Temperature {0, 3:F0} deg C\n",
-					hardware.ReadTestAD((int)0+15));
+					hardware.ReadTestAD(0+15));
 				DString += "\n        Voltages\n";
 				DString += "----------------------------\n";
 				DString += String.Format("+12V Bus supply      {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)0));
+					hardware.ReadTestAD(0));
 				DString += String.Format("+7.2V PLL supply     {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)1));
+					hardware.ReadTestAD(1));
 				DString += String.Format("+5.0V Bus supply     {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)2));
+					hardware.ReadTestAD(2));
 				DString += String.Format("+3.3V Bus supply     {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)3));
+					hardware.ReadTestAD(3));
 				DString += String.Format("+1.8V FPGA supply    {0, 5:F1} V\n",
 					hardware.ReadTestAD(4));
 				DString += String.Format("+1.3V termination    {0, 5:F1} V\n",
@@ -282,13 +282,13 @@ namespace nsNorriRix.nsHardware.nsAL1G
 				DString += "\n        Voltages\n";
 				DString += "----------------------------\n";
 				DString += String.Format("+12V Bus supply      {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)0));
+					hardware.ReadTestAD(0));
 				DString += String.Format("+7.2V PLL supply     {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)1));
+					hardware.ReadTestAD(1));
 				DString += String.Format("+5.0V Bus supply     {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)2));
+					hardware.ReadTestAD(2));
 				DString += String.Format("+3.3V Bus supply     {0, 5:F1} V\n",
-					hardware.ReadTestAD((int)3));
+					hardware.ReadTestAD(3));
 				DString += String.Format("+1.8V FPGA supply    {0, 5:F1} V\n",
 					hardware.ReadTestAD(4));
 				DString += String.Format("+1.3V termination    {0, 5:F1} V\n",
@@ -1061,7 +1061,7 @@ namespace nsNorriRix.nsHardware.nsAL1G
 			}
 			// Create new result 
 
-			rew = BuildNewResult(ap, WFL, ap.Processing.NumberOfGatesOnChannel((int)0));
+			rew = BuildNewResult(ap, WFL, ap.Processing.NumberOfGatesOnChannel(0));
 			ParseWaveformData(data, Offset+dStart, WFL, rew, ap, isFull);
 			rew.Status = marker;
 			// Rate is 1000 times the interpolation factor over the divisor plus 1. Example: Int=4,

@@ -144,7 +144,7 @@ namespace nsNorriRix.nsHardware.nsAL212
                 }
 			}
 
-			curTest = (FPGA.ADCDATA * (Factors[channel]/(double)1000.0) + 2.048);
+			curTest = (FPGA.ADCDATA * (Factors[channel]/1000.0) + 2.048);
 			return curTest;
 		}
 

@@ -201,7 +201,7 @@ namespace nsNorriRix.nsHardware.nsAL4108
 
         public override int NumBytesPerSample
         {
-            get { return ((int)2); }
+            get { return 2; }
         }
     }
 }

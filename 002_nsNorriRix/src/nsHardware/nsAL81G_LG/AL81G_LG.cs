@@ -66,42 +66,42 @@ namespace nsNorriRix.nsHardware.nsAL81G_LG
             {
                 // NGPR selects which GPRSn register takes the reference source; any value outside
                 // 0 to 7 leaves every reference register unchanged.
-                case (Int32)(0): //NGPRS =0
+                case 0: //NGPRS =0
                     {
                         hardware.FPGA.GPRS0 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(1): //NGPRS =1
+                case 1: //NGPRS =1
                     {
                         hardware.FPGA.GPRS1 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(2): //NGPRS =2
+                case 2: //NGPRS =2
                     {
                         hardware.FPGA.GPRS2 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(3): //NGPRS =3
+                case 3: //NGPRS =3
                     {
                         hardware.FPGA.GPRS3 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(4): //NGPRS =4
+                case 4: //NGPRS =4
                     {
                         hardware.FPGA.GPRS4 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(5): //NGPRS =5
+                case 5: //NGPRS =5
                     {
                         hardware.FPGA.GPRS5 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(6): //NGPRS =6
+                case 6: //NGPRS =6
                     {
                         hardware.FPGA.GPRS6 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;
                     }
-                case (Int32)(7): //NGPRS =7
+                case 7: //NGPRS =7
                     {
                         hardware.FPGA.GPRS7 = (byte)apu.LG_Processing.LG_PeakDetector[0].Reference;
                         break;

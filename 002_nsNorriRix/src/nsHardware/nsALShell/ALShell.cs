@@ -307,7 +307,7 @@ namespace nsNorriRix.nsHardware.nsALShell
             // Maps millivolts linearly onto 0 through 4095, with 0 mV giving 2031. The cast
             // truncates toward zero, so 1000 mV gives 2031 - 319 = 1712, and the result is then
             // clamped.
-            rangeValue = 2031 - (Int32)((double)mV / (double)3.132);
+            rangeValue = 2031 - (Int32)((double)mV / 3.132);
             if (rangeValue < 0)
                 rangeValue = 0;
             if (rangeValue > 4095)
