@@ -259,10 +259,8 @@ namespace nsCyvaBex
         /// <returns>Returns null if gate does not exit in tree, otherwise returns the ALGate node.</returns>
         public ALGate GetGate(string Name)
         {
-            // FindChild already returns ALGateTreeNode, so the cast only restates the type; null
-            // passes through for unknown names.
-            ALGateTreeNode node = (ALGateTreeNode) MyHeadNode.FindChild(Name);
-                return node;
+            // FindChild gives null for an unknown name.
+            return MyHeadNode.FindChild(Name);
         }
 
         /// <summary>

@@ -576,8 +576,7 @@ namespace nsNorriRix.nsAPI
 		}
 		public virtual object Clone() 
 		{
-			GateNode g = new GateNode(this);
-			return g;
+			return new GateNode(this);
 		}
 	}
 
@@ -675,8 +674,7 @@ namespace nsNorriRix.nsAPI
 		}
 		public override object Clone() 
 		{
-			GateNode_LG g = new GateNode_LG(this);
-			return g;
+			return new GateNode_LG(this);
 		}
 	}
 }

@@ -113,9 +113,7 @@ namespace nsNorriRix.nsHardware
 
         public override object Clone()
         {
-            AcqParams_AL81G_LG ap = new AcqParams_AL81G_LG(this);
-
-            return ap;
+            return new AcqParams_AL81G_LG(this);
         }
 
         public AcqParams_AL81G_LG(AcqParams_AL81G_LG ap)

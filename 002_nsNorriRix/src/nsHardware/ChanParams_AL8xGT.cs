@@ -26,8 +26,7 @@ namespace nsNorriRix.nsHardware
 		}
 		public virtual object Clone()
 		{
-			ChanParams_AL8xGT gt = new ChanParams_AL8xGT(this);
-			return gt;
+			return new ChanParams_AL8xGT(this);
 		}
 
 	}

@@ -191,20 +191,17 @@ namespace nsNorriRix.nsHardware.nsALShell
         #region Dumps
         public string DumpFPGARegs()
         {
-            string rtnStr = "FPGARegs";
-            return rtnStr;
+            return "FPGARegs";
         }
 
         public string DumpPLXRegs()
         {
-            string rtnStr = "PLXRegs";
-            return rtnStr;
+            return "PLXRegs";
         }
 
         public string DumpPciConfig()
         {
-            string rtnStr = "PCIConfig";
-            return rtnStr;
+            return "PCIConfig";
         }
 
         public bool DiagnosticsFlag
@@ -1510,10 +1507,7 @@ namespace nsNorriRix.nsHardware.nsALShell
             if (min >= max)
                 throw new System.ApplicationException("Invalid min and max during call to BuildTDCTable");
 
-            UInt32[] lut = new UInt32[0];
-            
-
-            return lut;
+            return new UInt32[0];
         }
 
 
