@@ -2277,7 +2277,7 @@ namespace nsCyvaBex
 
 			int SpacingX = 50;
 			int CurrentSpacingX = 0;
-			int NumberOfHStopesToUse=0;
+			int StepMultiplier=0;
 
 			if (this.MyVariableScales)
 			{
@@ -2288,13 +2288,13 @@ namespace nsCyvaBex
 				{
 					// Finds the smallest sample step whose ticks are at least SpacingX (50) pixels
 					// apart. OneTwoFiveTen then rounds that step to a 1-2-5 value.
-					++NumberOfHStopesToUse;
+					++StepMultiplier;
 					int BeginningVal = (int)ConvertXSample(0);
-					int TickVal = (int)ConvertXSample(NumberOfHStopesToUse);
+					int TickVal = (int)ConvertXSample(StepMultiplier);
 					CurrentSpacingX = (int)TickVal - BeginningVal;
 				}while(CurrentSpacingX < SpacingX);
 
-				LocalStartCountBy = OneTwoFiveTen(NumberOfHStopesToUse);
+				LocalStartCountBy = OneTwoFiveTen(StepMultiplier);
 
 				//Then Draw Those
 				for(long i = (long)StartSample; i < (long)StartSample+LengthInSamples; i++)

@@ -236,8 +236,8 @@ namespace nsNorriRix.nsHardware.nsAL8xGT
                 board.hardware.FPGA.TIMER = 500000;
                 while (board.hardware.FPGA.AOFEMPTY == 1)
                 {
-                    // This throws only if TIMER reads negative. A timer that stops at 0 never
-                    // triggers it.
+                    // TIMER counts down past 0, as HW_8xGT.HWWait also relies on, so this throws
+                    // once it reads negative.
                     if (board.hardware.FPGA.TIMER < 0)
                         throw new exHardware("<Calibration_8XG> Timeout waiting for Data");
                 }
