@@ -5,7 +5,7 @@
  *
  * build.sh builds it once per DLL name; PLXSTUB_API (35, 44, 521, 631, 710) selects the calls
  * and the struct layouts that the C# DllImports of that DLL declare. Mono maps each DLL name
- * to its library with the dllmap in 002_nsNorriRix/nsNorriRix.dll.config.
+ * to its library with the dllmap in nsNorriRix/nsNorriRix.dll.config.
  *
  * Settings file: the path in the environment variable PLXSTUB_DEVICES (unset or empty: no
  * devices). It is read at the first find, and read again when the variable names another file
