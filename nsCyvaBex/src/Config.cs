@@ -141,7 +141,7 @@ public class Config
 		}
 
 		// add key and value elements
-		foreach(DictionaryEntry de in (settings != null ? settings : new Hashtable()))
+		foreach(DictionaryEntry de in settings ?? new Hashtable())
 		{
 			XmlElement element		= doc.CreateElement("add");
 			element.SetAttribute("key", (string)de.Key);
@@ -172,7 +172,7 @@ public class Config
 
 
 		// add key and value elements
-		foreach(DictionaryEntry de in (settings != null ? settings : new Hashtable()))
+		foreach(DictionaryEntry de in settings ?? new Hashtable())
 		{
 			XmlElement element		= doc.CreateElement("add");
 			element.SetAttribute("key", (string)de.Key);

@@ -837,7 +837,6 @@ namespace nsNorriRix.nsAPI
 			if(Collecting) throw new exAPI("Already Collecting, Can't start another collection.");
 			try
 			{
-
 				Collecting = true;
 				m_AP = ap;
 

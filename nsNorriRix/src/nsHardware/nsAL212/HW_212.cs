@@ -301,15 +301,17 @@ namespace nsNorriRix.nsHardware.nsAL212
 			PrevGsave = InitialGain;
 			for(int cnt=0;cnt < Gains.Length;cnt++)
 			{
-				NewGains[cnt] = (short)Math.Max((double)Min, Math.Min((double)Max, (Gains[cnt]-PrevGsave)*TGCLogAtten + PrevGsave + 0.5));
-				if (NewGains[cnt] > Max)
+				// Clamped before the cast to short, which would wrap a value out of its range.
+				double gain = (Gains[cnt]-PrevGsave)*TGCLogAtten + PrevGsave + 0.5;
+				if (gain > Max)
 				{
-					NewGains[cnt] = Max;
+					gain = Max;
 				}
-				if (NewGains[cnt] < Min)
+				if (gain < Min)
 				{
-					NewGains[cnt] = Min;
+					gain = Min;
 				}
+				NewGains[cnt] = (short)gain;
 				PrevGsave = PrevGsave + (NewGains[cnt]-PrevGsave)/TGCLogAtten;
 			}
 			if (Gains.Length > 0) 
