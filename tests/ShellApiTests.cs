@@ -113,6 +113,25 @@ namespace nsTests
       finally { s.board.Dispose(); }
     }
 
+    // The register level with processing off: each trigger is its waveform and marker alone.
+    [Fact]
+    public void RegisterLevelCollectWithProcessingOffGivesEveryTriggersWaveform()
+    {
+      var s = new ALShell(0, 1);
+      try
+      {
+        nsNorriRix.nsHardware.AcqParams_ALShell hw = s.StartCollectionWithHWAP(Params(1.0), 0);
+        s.StopCollection();
+        hw.Processing.Enable = false;
+        nsNorriRix.nsHardware.Result[] r = s.board.CollectData(hw, 3);
+        Assert.Equal(3, r.Length);
+        foreach (var x in r)
+          for (int k = 0; k < 80; k++)
+            Assert.Equal(Generated(100 + k), (int)(sbyte)x.Waveforms[0].Data[k]);
+      }
+      finally { s.board.Dispose(); }
+    }
+
     [Fact]
     public void FreeRunInSoftwareTriggerModeCollectsRepeatedly()
     {

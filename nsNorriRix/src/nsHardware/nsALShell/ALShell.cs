@@ -1287,15 +1287,20 @@ namespace nsNorriRix.nsHardware.nsALShell
                 if (ap.isExtendedFormat)
                     index02 = index02 + (3 * 4);
 
-                index02 = index02 + 16;
-
                 ProcessingSetup Scfg = ap.Processing;
 
-                for (int peaknum = 0; (peaknum < Scfg.PeakDetectors.Length); peaknum++)
+                // The follower and gate blocks are there only with processing on, as in
+                // ProgramProcessingSection and ParseReturnData.
+                if (Scfg.Enable)
                 {
-                    for (int gatenum = 0; (gatenum < Scfg.PeakDetectors[peaknum].NumberOfEnabledGates); gatenum++)
+                    index02 = index02 + 16;
+
+                    for (int peaknum = 0; (peaknum < Scfg.PeakDetectors.Length); peaknum++)
                     {
-                        index02 = index02 + (4 * 5);
+                        for (int gatenum = 0; (gatenum < Scfg.PeakDetectors[peaknum].NumberOfEnabledGates); gatenum++)
+                        {
+                            index02 = index02 + (4 * 5);
+                        }
                     }
                 }
                 DMAoffset = index02;
