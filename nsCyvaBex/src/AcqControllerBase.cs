@@ -58,6 +58,7 @@ namespace nsCyvaBex{
 		/// <param name="dsu">callback to status events,include null if no status handler</param>
 		/// <param name="Create8xGTAs1GHz">create AL8xGTs as if they where AL1GHz</param>
 		public object CollectAllRunning=false;
+		private readonly object collectAllLock = new object();
 		public System.Diagnostics.TraceSwitch tsMainTrace = new System.Diagnostics.TraceSwitch("AcqControllerSwitch", "AcqController Trace Switch");
 		public AcqControllerBase(int NumBoards,delegateStatusUpdate dsu,bool Create8xGTAs1GHz)
 		{
@@ -278,9 +279,9 @@ namespace nsCyvaBex{
 			bool b = false;
 			object lockObj = null;
 			try{
-				// The lock is taken on the boxed value currently held, and the field is then
-				// replaced with a new box; lockObj keeps the same object so Exit matches Enter.
-				System.Threading.Monitor.Enter(lockObj = CollectAllRunning,ref b);		//take control.
+				// The lock is one fixed object: the field gets a new box on every change, so a lock
+				// on the box would let two calls in at once.
+				System.Threading.Monitor.Enter(lockObj = collectAllLock,ref b);		//take control.
 				if((bool)CollectAllRunning){
 					Trace.WriteLineIf(tsMainTrace.TraceError,"CollectAll Already Running","<CollectAll>");
 					// A second concurrent call throws here and leaves the flag set by the running
@@ -331,11 +332,17 @@ namespace nsCyvaBex{
 				for (int i = 0;i<NumBoards;i++)boards[i].StopCollection();
 				#endregion
 				if (total>1) GC.Collect();
+			}catch{
+				// A board that fails to start or arm would leave the boards and collectors already
+				// started running: they are stopped before the error goes on.
+				STOPCollecting();
+				for (int i = 0;i<NumBoards;i++)boards[i].StopCollection();
+				throw;
 			}finally{
 				#region Mark this thread as done.
 				b = false;
 				try{
-					System.Threading.Monitor.Enter(lockObj = CollectAllRunning,ref b);		//take control.
+					System.Threading.Monitor.Enter(lockObj = collectAllLock,ref b);		//take control.
 					// Runs even when collection throws, so a failed run does not block later
 					// calls.
 					CollectAllRunning = false;			//Mark this function is done running now!
