@@ -48,10 +48,13 @@ namespace nsCyvaBex
                     }
                     if (OKtoContinue)
                     {
-                        // Always null here, so hardware-type listeners get no results array.
+                        // Hardware-type listeners get the raw results, the others the API's.
                         nsNorriRix.nsHardware.Result[] hardwareresults = null;
-                        AcqResult[] results;
-                        results = board_4108.CollectFreeRunning(NumToActuallyCollect);
+                        AcqResult[] results = null;
+                        if (hardwareReturnType)
+                            hardwareresults = board_4108.CollectFreeRunningHW(NumToActuallyCollect);
+                        else
+                            results = board_4108.CollectFreeRunning(NumToActuallyCollect);
                         uint TrigCount = board.TriggerCount;
                         uint Triggers = board.NumWFInMemory;
                         triggerCount += NumToActuallyCollect;

@@ -489,6 +489,32 @@ namespace nsNorriRix.nsAPI
         }
 
         /// <summary>
+        /// Returns the raw hardware results, triggerCount times the averaging count of them, for
+        /// listeners that take the hardware return type.
+        /// </summary>
+        public nsHardware.Result[] CollectFreeRunningHW(int triggerCount)
+        {
+            int iavg = m_AP.NumberOfResultsToAverage;
+            if (iavg < 1) iavg = 1;
+
+            try
+            {
+                nsHardware.Result[] tempResult = board.CollectFreeRunData(m_APHW, triggerCount * iavg);
+                m_APHW.EncTrigger.ClearCounters = false;
+                return tempResult;
+            }
+            catch (nsHardware.exDMATimeout e)
+            {
+                Collecting = false;
+                throw new exDMATimeout(e.Message);
+            }
+            catch (Exception e)
+            {
+                throw new exAPI(e.Message);
+            }
+        }
+
+        /// <summary>
         /// Stops a free running acquisition
         /// </summary>
         public void StopCollection()
