@@ -632,9 +632,9 @@ namespace nsNorriRix.nsAPI {
     /// Later CollectFreeRunning calls reuse the m_AP, m_APHW and SWGateTree set here.
     /// </summary>
     public void StartCollection(AcqParams_AL1G ap, int trigsBetweenWFs) {
+      m_AP = ap;
       if (m_AP.ApplyWaveFormFIRFilter && m_AP.NumberOfResultsToAverage == 0)
         m_AP.NumberOfResultsToAverage = 1;
-        m_AP = ap;
       SWGateTree = m_AP.GateTree;
       m_APHW = AP_To_HW(m_AP);
       SetupPeakDetectors();
