@@ -132,6 +132,31 @@ namespace nsTests
       finally { s.board.Dispose(); }
     }
 
+    // A clone of a linear-gate parameter set (as validate makes) has its own processing setup.
+    [Fact]
+    public void ClonedLinearGateParametersKeepTheirOwnProcessingSetup()
+    {
+      var s = new ALShell(0, 1);
+      try
+      {
+        var lg81 = new nsNorriRix.nsHardware.AcqParams_AL81G_LG(s.board);
+        var lg4108 = new nsNorriRix.nsHardware.AcqParams_AL4108_LG(s.board);
+        var pairs = new[] {
+          new nsNorriRix.nsHardware.AcqParams[] { lg81, (nsNorriRix.nsHardware.AcqParams)lg81.Clone() },
+          new nsNorriRix.nsHardware.AcqParams[] { lg4108, (nsNorriRix.nsHardware.AcqParams)lg4108.Clone() } };
+        foreach (var pair in pairs)
+        {
+          var ap = pair[0];
+          var copy = pair[1];
+          copy.Processing.Enable = true;
+          copy.Processing.PeakDetectors[0].Reference = nsNorriRix.nsHardware.eReference.FSF1;
+          Assert.False(ap.Processing.Enable);
+          Assert.Equal(nsNorriRix.nsHardware.eReference.Absolute, ap.Processing.PeakDetectors[0].Reference);
+        }
+      }
+      finally { s.board.Dispose(); }
+    }
+
     [Fact]
     public void FreeRunInSoftwareTriggerModeCollectsRepeatedly()
     {

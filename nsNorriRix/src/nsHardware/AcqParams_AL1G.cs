@@ -119,8 +119,8 @@ namespace nsNorriRix.nsHardware
         public AcqParams_AL81G_LG(AcqParams_AL81G_LG ap)
             : base(ap)
         {
-            // The copy shares the same LG_ProcessingSetup object; it does not build a new one.
-            this.LG_Processing = ap.LG_Processing;
+            // The copy gets its own LG_ProcessingSetup, so edits to one set don't reach the other.
+            this.LG_Processing = new LG_ProcessingSetup(ap.LG_Processing);
             this.Processing = LG_Processing;
         }
     }

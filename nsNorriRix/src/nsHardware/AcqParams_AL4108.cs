@@ -111,9 +111,8 @@ public class AcqParams_AL4108_LG : AcqParams_AL4108
 
 	public AcqParams_AL4108_LG(AcqParams_AL4108_LG ap) : base(ap)
 	{
-		// The copy shares the source's LG_Processing object instead of cloning it, so later
-		// changes affect both parameter sets.
-		LG_Processing = ap.LG_Processing;
+		// The copy gets its own LG_Processing, so later changes to one set don't reach the other.
+		LG_Processing = new LG_ProcessingSetup(ap.LG_Processing);
 		Processing = LG_Processing;
 	}
 

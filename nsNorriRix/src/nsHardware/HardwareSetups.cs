@@ -320,6 +320,17 @@ namespace nsNorriRix.nsHardware
     {
         public uint increment;
         public bool encoderLogic;
+
+        public LG_GateSetup()
+        {
+        }
+
+        public LG_GateSetup(LG_GateSetup g)
+            : base(g)
+        {
+            increment = g.increment;
+            encoderLogic = g.encoderLogic;
+        }
     }
 
     [Serializable]
@@ -330,6 +341,12 @@ namespace nsNorriRix.nsHardware
         public LG_PeakDetectorSetup()
         {
             LinearGate = new LG_GateSetup();
+        }
+
+        public LG_PeakDetectorSetup(LG_PeakDetectorSetup p)
+            : base(p)
+        {
+            LinearGate = new LG_GateSetup(p.LinearGate);
         }
     }
 
@@ -348,6 +365,14 @@ namespace nsNorriRix.nsHardware
             LG_PeakDetector = new LG_PeakDetectorSetup[NumSPPeakDetectors];
             for (int l = 0; l < LG_PeakDetector.Length; ++l)
                 LG_PeakDetector[l] = new LG_PeakDetectorSetup();
+        }
+
+        public LG_ProcessingSetup(LG_ProcessingSetup s)
+            : base(s)
+        {
+            LG_PeakDetector = new LG_PeakDetectorSetup[s.LG_PeakDetector.Length];
+            for (int l = 0; l < LG_PeakDetector.Length; ++l)
+                LG_PeakDetector[l] = new LG_PeakDetectorSetup(s.LG_PeakDetector[l]);
         }
 
         public override int NumberOfTotalGates
