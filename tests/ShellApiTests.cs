@@ -157,6 +157,16 @@ namespace nsTests
       finally { s.board.Dispose(); }
     }
 
+    // A detector built with empty gate slots and filled from the second: it ends after that gate.
+    [Fact]
+    public void PeakDetectorEndsAfterItsEnabledGatesPastEmptySlots()
+    {
+      var pd = new nsNorriRix.nsHardware.PeakDetectorSetup(3);
+      pd.Gates[1] = new nsNorriRix.nsHardware.GateSetup { Offset = 10, Length = 20, Enable = true };
+      Assert.Equal(1, pd.NumberOfEnabledGates);
+      Assert.Equal(30, pd.EndingOffset);
+    }
+
     [Fact]
     public void FreeRunInSoftwareTriggerModeCollectsRepeatedly()
     {

@@ -131,13 +131,15 @@ namespace nsNorriRix.nsHardware
             {
                 int NumGates = NumberOfEnabledGates;
                 int offset = 0;
-                for (int i = 0; i < NumGates; ++i)
+                for (int i = 0; NumGates > 0; ++i)
                 {
                     // Offsets chain, each gate adding its own offset plus its length after the
                     // previous one. For example, gates (Offset 10, Length 20) and (5, 30) end at
-                    // 10+20+5+30 = 65. Indexing by the enabled count assumes the first NumGates
-                    // slots are non-null.
+                    // 10+20+5+30 = 65. Null slots are skipped, as NumberOfEnabledGates skips them.
+                    if (Gates[i] == null)
+                        continue;
                     offset += Gates[i].Offset + Gates[i].Length;
+                    --NumGates;
                 }
                 return offset;
             }
