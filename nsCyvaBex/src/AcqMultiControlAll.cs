@@ -73,6 +73,11 @@ namespace nsCyvaBex {
             if (disposing && (components != null)) {
                 components.Dispose();
             }
+            // The update timer fires on a pool thread and would go on invoking on this control.
+            if (disposing) {
+                waveformUpdating = false;
+                updateTimer_new.Dispose();
+            }
             base.Dispose(disposing);
         }
 
