@@ -175,15 +175,28 @@ namespace nsTests
     public void Scope_MouseDragPansZoomsAndRegionZooms(ALScopeMouseMode mode, int viewLength, int x0, int y0, int x1, int y1, int start, int length)
     {
       ALScopeControl2 s = Scope(Sine(5e6, Start));
-      using (Form f = Host(s, 800, 400))
+      string path = Path.Combine(Path.GetTempPath(), "scope_" + Guid.NewGuid().ToString("N") + ".bmp");
+      try
       {
-        s.StartSample = 300;
-        s.LengthInSamples = viewLength;
-        s.MouseMode = mode;
-        Drag(s, x0, y0, x1, y1);
-        Assert.Equal(start, s.StartSample);
-        Assert.Equal(length, s.LengthInSamples);
+        using (Form f = Host(s, 800, 400))
+        {
+          // With persistence the screen shows the back buffer, which must hold the new view.
+          s.Persist = true;
+          s.StartSample = 300;
+          s.LengthInSamples = viewLength;
+          s.MouseMode = mode;
+          Drag(s, x0, y0, x1, y1);
+          Assert.Equal(start, s.StartSample);
+          Assert.Equal(length, s.LengthInSamples);
+          s.SaveSnapshotAsBitmap(path);
+          Bitmap shown = Field<Bitmap>(s, "BackBuffer");
+          using (Bitmap b = new Bitmap(path))
+            for (int x = 100; x < 700; x += 7)
+              for (int y = 1; y < 399; y += 3)
+                Assert.True(HasTrace(shown, x, y) == HasTrace(b, x, y), "the shown trace differs from the view at " + x + "," + y);
+        }
       }
+      finally { File.Delete(path); }
     }
 
     /// <summary>
@@ -316,6 +329,15 @@ namespace nsTests
     /// The scope's saved XML (settings, gate tree, waveform) read into a new scope gives the
     /// same XML back, and the new scope redraws when a gate of the loaded tree is edited.
     /// </summary>
+    // A key that the settings lack gives the caller's default; one they hold gives its value.
+    [Fact]
+    public void Config_MissingKeyGivesTheCallersDefault()
+    {
+      Config c = new Config("<Settings><add key=\"UseShell\" value=\"2\" /></Settings>");
+      Assert.Equal("2", c.GetKey("UseShell", "0"));
+      Assert.Equal("false", c.GetKey("IGNORE", "false"));
+    }
+
     [Fact]
     public void Scope_XmlReadBackGivesTheSameSettingsGatesAndWaveform()
     {

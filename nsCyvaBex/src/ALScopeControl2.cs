@@ -2113,6 +2113,8 @@ namespace nsCyvaBex
                // zero out both
                MySelectionStartSample = 0;
                MySelectionEndSample = 0;
+               // The view is drawn again as MouseUpdate draws a drag step.
+               if (StaticUpdatesEnabled) RedrawData();
             }
          }
          else

@@ -77,8 +77,8 @@ namespace nsCyvaBex{
 			}
 			catch 
 			{
-				// These defaults match the GetKey defaults, so a broken file behaves like one with
-				// no keys.
+				// A file or section that can't be read takes the boards in the driver's order, with
+				// high speed transfers.
 				IgnoreSerialNumbers = true;
 				HighSpdTransfer = true;				//whether to use high speed DMA transfer or not.
 			}			

@@ -212,9 +212,10 @@ public class Config
 	{
 		try
 		{
-			// The indexer returns an empty string rather than throwing, so defaultvalue is
-			// returned only if an exception occurs.
-			return this[key] ;
+			// The indexer reads a missing key as an empty string, so a missing key gives
+			// defaultvalue.
+			if(settings != null && settings.Contains(key))
+				return this[key] ;
 		}
 		catch
 		{
