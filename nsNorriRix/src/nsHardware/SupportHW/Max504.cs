@@ -18,8 +18,6 @@ namespace nsNorriRix.nsHardware.SupportHW
         {
             this.RegDac = RegDac;
 
-            // Value starts at 0, so a first SetDAC(0, 0) after construction writes nothing to the
-            // register and arms no settle time.
             Value = 0;
             SettleTimes = new int[1];
             // Only index 0 exists. WaitForSettle reads this as microseconds, so 80000 is 80 ms.
@@ -53,9 +51,9 @@ namespace nsNorriRix.nsHardware.SupportHW
             if (chan > 0) throw new exInvalidChannel(chan);
             if (State == eDACState.PoweredDown) throw new exDACPoweredDown();
 
-            // Writing the value already held is skipped, so it arms no settle time and the state
-            // stays unchanged.
-            if (Value != data)
+            // An unchanged value writes nothing once the channel is Ready. An Uninitlized channel
+            // is always written, also after a power cycle and for SetDAC(0, 0).
+            if (Value != data || State == eDACState.Uninitlized)
             {
                 Value = data;
                 //wait till CPLD not busy, per call to SetDAC
