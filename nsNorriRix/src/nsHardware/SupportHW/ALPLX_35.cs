@@ -304,11 +304,21 @@ namespace nsNorriRix.nsHardware.SupportHW
 		{
 			try
 			{
-				int PlxTemp = (int)this._FPGAMMaddr;
-
-				BarUnmap(Handle, ref PlxTemp);
-				PlxTemp = (int)this._PLXMMaddr;
-				BarUnmap(Handle, ref PlxTemp);
+				int PlxTemp;
+				// A map that the constructor never made, or that is already unmapped, is null and
+				// left alone.
+				if (this._FPGAMMaddr != null)
+				{
+					PlxTemp = (int)this._FPGAMMaddr;
+					BarUnmap(Handle, ref PlxTemp);
+					this._FPGAMMaddr = null;
+				}
+				if (this._PLXMMaddr != null)
+				{
+					PlxTemp = (int)this._PLXMMaddr;
+					BarUnmap(Handle, ref PlxTemp);
+					this._PLXMMaddr = null;
+				}
 				Close(Handle);
 			}
 			catch

@@ -273,11 +273,21 @@ namespace nsNorriRix.nsHardware.SupportHW
                 /* It is very important the the BarUnmap is performed against a valid
                  * memory mapped register. Otherwise the PLX DLL does unpredictable things
                  */
-                VMapadr = (int)_FPGAMMaddr;
-                BarUnmap(Handle, ref VMapadr);
+                // A map that the constructor never made, or that is already unmapped, is null
+                // and left alone.
+                if (_FPGAMMaddr != null)
+                {
+                    VMapadr = (int)_FPGAMMaddr;
+                    BarUnmap(Handle, ref VMapadr);
+                    _FPGAMMaddr = null;
+                }
 
-                VMapadr = (int)_PLXMMaddr;
-                BarUnmap(Handle, ref VMapadr);
+                if (_PLXMMaddr != null)
+                {
+                    VMapadr = (int)_PLXMMaddr;
+                    BarUnmap(Handle, ref VMapadr);
+                    _PLXMMaddr = null;
+                }
 
                 Close(Handle);
             }
