@@ -62,8 +62,7 @@ public class ADC08D1500_OFFSET : IDAC
 
 
 	/// <summary>
-	/// The chip is written only when the value changes, but the state becomes Ready even when the
-	/// value is unchanged.
+	/// The chip is written when the value changes or the channel is Uninitlized, as after PowerUp.
 	/// </summary>
 	public void SetDAC(Byte chan, UInt16 data)
 	{
@@ -73,7 +72,7 @@ public class ADC08D1500_OFFSET : IDAC
 		if(State[chan] == eDACState.PoweredDown)
 			throw new exDACPoweredDown();
 
-		if(Value[chan] != data)
+		if(Value[chan] != data || State[chan] == eDACState.Uninitlized)
 		{
 			Value[chan] = data;
 			if(chan == 0)
@@ -200,7 +199,7 @@ public class ADC08D1500_FSVA : IDAC
 		if(State[chan] == eDACState.PoweredDown)
 			throw new exDACPoweredDown();
 
-		if(Value[chan] != data)
+		if(Value[chan] != data || State[chan] == eDACState.Uninitlized)
 		{
 			Value[chan] = data;
 			// Scales the 12-bit value to 8 bits by dividing by 8. For example, 4095 becomes 511.
